@@ -1,0 +1,13 @@
+/*
+ * Marks a class or property with example text; repeatable and inherited by subclasses.
+ */
+using System;
+
+namespace Privobex.Documentation
+{
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Property, AllowMultiple = true, Inherited = true)]
+    public sealed class ExampleAttribute : Attribute
+    {
+        public string Text { get; private set; }
+    }
+}

@@ -1,0 +1,14 @@
+/*
+ * Links a class or property to a related type with optional comments; repeatable and inherited.
+ */
+using System;
+
+namespace Privobex.Documentation
+{
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Property, AllowMultiple = true, Inherited = true)]
+    public sealed class SeeAlsoAttribute : Attribute
+    {
+        public Type Type { get; private set; }
+        public string Comments { get; set; }
+    }
+}

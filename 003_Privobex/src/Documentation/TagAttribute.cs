@@ -1,0 +1,13 @@
+/*
+ * Attaches a tag string to a class; repeatable and inherited.
+ */
+using System;
+
+namespace Privobex.Documentation
+{
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
+    public sealed class TagAttribute : Attribute
+    {
+        public string Tag { get; private set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Privobex.Consolation
+{
+    [AttributeUsage(AttributeTargets.Parameter, AllowMultiple = false)]
+    public sealed class RequiredValueAttribute : Attribute
+    {
+    }
+}

@@ -8,6 +8,15 @@ namespace Privobex.Diagnostics
     [Serializable]
     public sealed class LogMessageEventArgs : EventArgs, IMessage
     {
+        public LogMessageEventArgs(MessageLevel level, string message, string category = null, string details = null, object contextData = null)
+        {
+            this.Level = level;
+            this.Message = message;
+            this.Category = category;
+            this.Details = details;
+            this.ContextData = contextData;
+        }
+
         /// <summary>
         /// Gets the log level associated with the event.
         /// </summary>

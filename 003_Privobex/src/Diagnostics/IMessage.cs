@@ -1,0 +1,14 @@
+namespace Privobex.Diagnostics
+{
+    /// <summary>
+    /// A log message.
+    /// </summary>
+    public interface IMessage
+    {
+        MessageLevel Level { get; }
+        string Message { get; }
+        string Category { get; }
+        string Details { get; }
+        object ContextData { get; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Privobex.Serialization
+{
+    public enum PersistenceEncryptionMode
+    {
+        None,
+        Default,
+        Custom
+    }
+}

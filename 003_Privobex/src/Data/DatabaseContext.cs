@@ -12,6 +12,7 @@ using System.Data;
 using System.Data.Common;
 using System.Linq;
 using System.Threading.Tasks;
+using Privobex.Diagnostics;
 using Privobex.Extensibility;
 
 namespace Privobex.Data
@@ -31,6 +32,8 @@ namespace Privobex.Data
         /// </summary>
         public int? Timeout { get; set; }
 
+        private DbTransaction transaction;
+
         /// <summary>
         /// The connection must come back open, because ExecuteReader throws
         /// InvalidOperationException on a closed connection; the reader then owns closing it.
@@ -48,18 +51,30 @@ namespace Privobex.Data
         /// </summary>
         public void BeginTransaction()
         {
+            this.transaction = this.CreateConnection().BeginTransaction(IsolationLevel.Serializable);
         }
         /// <summary>
         /// Rolls back the current database transaction.
         /// </summary>
         public void RollbackTransaction()
         {
+            this.transaction.Rollback();
+            this.EndTransaction();
         }
         /// <summary>
         /// Commits the current database transaction.
         /// </summary>
         public void CommitTransaction()
         {
+            this.transaction.Commit();
+            this.EndTransaction();
+        }
+        private void EndTransaction()
+        {
+            var conn = this.transaction.Connection;
+            this.transaction.Dispose();
+            conn?.Dispose();
+            this.transaction = null;
         }
 
         /// <summary>
@@ -78,6 +93,8 @@ namespace Privobex.Data
         /// <param name="disposing">True if managed resource releases should be performend.</param>
         protected virtual void Dispose(bool disposing)
         {
+            if (disposing && this.transaction != null)
+                this.RollbackTransaction();
         }
         /// <summary>
         /// Gets the database connection string.
@@ -160,10 +177,12 @@ namespace Privobex.Data
         internal virtual DbResult ExecuteInternal(string storedProcName, GenericDbParameter[] parameters)
         {
             var command = this.CreateCommand(storedProcName, parameters);
+            if (this.Enlist(command))
+                return new DbResult(command, this, command.ExecuteReader()) { Source = parameters };
             var conn = this.CreateConnection();
             command.Connection = conn;
             // CloseConnection ties the connection's lifetime to the reader that DbResult wraps.
-            return new DbResult(command, this, command.ExecuteReader(CommandBehavior.CloseConnection));
+            return new DbResult(command, this, command.ExecuteReader(CommandBehavior.CloseConnection)) { Source = parameters };
         }
 
         protected Task<IDbDataResult> ExecuteAsync(string storedProcName, GenericDbParameter[] parameters)
@@ -238,11 +257,31 @@ namespace Privobex.Data
         internal virtual async Task<IDbDataResult> ExecuteInternalAsync(string storedProcName, GenericDbParameter[] parameters)
         {
             var command = this.CreateCommand(storedProcName, parameters);
+            if (this.Enlist(command))
+                return new DbResult(command, this, await command.ExecuteReaderAsync().ConfigureAwait(false)) { Source = parameters };
             // The command is built before the connection is awaited, and ConfigureAwait(false)
             // lets each step resume without the caller's synchronization context.
             var conn = await this.CreateConnectionAsync().ConfigureAwait(false);
             command.Connection = conn;
-            return await DbResult.CreateAsync(command, this).ConfigureAwait(false);
+            var result = await DbResult.CreateAsync(command, this).ConfigureAwait(false);
+            result.Source = parameters;
+            return result;
+        }
+        /// <summary>
+        /// Inside a transaction, runs the command on its connection, which the reader then leaves open.
+        /// </summary>
+        private bool Enlist(DbCommand command)
+        {
+            command.CommandTimeout = this.Timeout ?? 0;
+            if (this.transaction == null)
+                return false;
+            command.Connection = this.transaction.Connection;
+            command.Transaction = this.transaction;
+            return true;
+        }
+        internal void LogSqlCommand(DbCommand command)
+        {
+            Logger.Debug("Executing " + command.CommandText + (this.UserName == null ? "" : " for " + this.UserName));
         }
         #endregion
 
@@ -253,6 +292,16 @@ namespace Privobex.Data
             /// </summary>
             public DbDataReader Reader { get; }
             public DbParameterCollection Parameters { get; }
+            /// <summary>
+            /// The caller's parameters, which receive the output values once the reader is disposed.
+            /// </summary>
+            public GenericDbParameter[] Source { get; set; }
+
+            public DbResult(DbCommand command, DatabaseContext context, DbDataReader reader)
+            {
+                this.Reader = reader;
+                this.Parameters = command.Parameters;
+            }
 
             public static async Task<DbResult> CreateAsync(DbCommand command, DatabaseContext context)
             {
@@ -268,6 +317,11 @@ namespace Privobex.Data
             public void Dispose()
             {
                 this.Reader.Dispose();
+                foreach (var p in this.Source ?? new GenericDbParameter[0])
+                {
+                    if (p.Direction != ParameterDirection.Input)
+                        p.Value = this.Parameters[p.Name].Value;
+                }
             }
         }
     }

@@ -7,6 +7,15 @@ namespace Privobex.Data
     /// </summary>
     public sealed class GenericDbParameter
     {
+        public GenericDbParameter(string name, DbType dbType, int size, ParameterDirection direction, object value)
+        {
+            this.Name = name;
+            this.DbType = dbType;
+            this.Size = size;
+            this.Direction = direction;
+            this.Value = value;
+        }
+
         /// <summary>
         /// Gets the parameter name, including the @ symbol.
         /// </summary>

@@ -8,6 +8,11 @@ namespace Privobex.Documentation
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Property, AllowMultiple = true, Inherited = true)]
     public sealed class ExampleAttribute : Attribute
     {
+        public ExampleAttribute(string text)
+        {
+            this.Text = text;
+        }
+
         public string Text { get; private set; }
     }
 }

@@ -8,6 +8,11 @@ namespace Privobex.Documentation
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
     public sealed class NoteAttribute : Attribute
     {
+        public NoteAttribute(string text)
+        {
+            this.Text = text;
+        }
+
         public string Text { get; private set; }
         public string Heading { get; set; }
     }

@@ -8,6 +8,11 @@ namespace Privobex.Documentation
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Property, AllowMultiple = true, Inherited = true)]
     public sealed class SeeAlsoAttribute : Attribute
     {
+        public SeeAlsoAttribute(Type type)
+        {
+            this.Type = type;
+        }
+
         public Type Type { get; private set; }
         public string Comments { get; set; }
     }

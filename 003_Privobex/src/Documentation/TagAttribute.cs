@@ -8,6 +8,11 @@ namespace Privobex.Documentation
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
     public sealed class TagAttribute : Attribute
     {
+        public TagAttribute(string tag)
+        {
+            this.Tag = tag;
+        }
+
         public string Tag { get; private set; }
     }
 }

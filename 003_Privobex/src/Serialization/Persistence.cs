@@ -186,6 +186,11 @@ namespace Privobex.Serialization
         {
             private readonly XElement element;
 
+            public MungedPersistedObject(XElement element)
+            {
+                this.element = element;
+            }
+
             public override bool TryGetMember(GetMemberBinder binder, out Object result)
             {
                 var attr = this.element.Attributes().FirstOrDefault(a => string.Equals(a.Name.LocalName, binder.Name, binder.IgnoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal));
@@ -266,6 +271,11 @@ namespace Privobex.Serialization
         private sealed partial class UncloseableStream : Stream
         {
             private readonly Stream stream;
+
+            public UncloseableStream(Stream stream)
+            {
+                this.stream = stream;
+            }
 
             public override bool CanRead { get { return this.stream.CanRead; } }
             public override bool CanSeek { get { return this.stream.CanSeek; } }

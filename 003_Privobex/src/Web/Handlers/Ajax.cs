@@ -30,7 +30,7 @@ namespace Privobex.Web.Handlers
 
             var tPar = method.DeclaringType;
 
-            return Ajax.BaseUrl + name + "." + new Redirector(tPar.BaseType.GetGenericArguments()[0]).GetFriendlyTypeName() + "/" + HttpContext.Current.Request.ApplicationPath;
+            return Ajax.BaseUrl + name + "." + new Redirector(tPar).GetFriendlyTypeName() + "/" + HttpContext.Current.Request.ApplicationPath;
         }
 
         internal static Boolean IsActuallyStaticMethod(MethodInfo method)

@@ -52,7 +52,7 @@ namespace Privobex.Tests
 
         private sealed class PostgresContext : DatabaseContext
         {
-            private static readonly string ConnectionString = Environment.GetEnvironmentVariable("PRIVOBEX_PG") ?? "Host=localhost;Username=privobex;Password=privobex;Database=privobex";
+            internal static readonly string ConnectionString = Environment.GetEnvironmentVariable("PRIVOBEX_PG") ?? "Host=localhost;Username=privobex;Password=privobex;Database=privobex";
 
             protected internal override DbConnection CreateConnection()
             {
@@ -120,7 +120,7 @@ namespace Privobex.Tests
         [Fact]
         public async Task StoredProceduresRunOnPostgres()
         {
-            using (var conn = new NpgsqlConnection(Environment.GetEnvironmentVariable("PRIVOBEX_PG") ?? "Host=localhost;Username=privobex;Password=privobex;Database=privobex"))
+            using (var conn = new NpgsqlConnection(PostgresContext.ConnectionString))
             {
                 conn.Open();
                 new NpgsqlCommand("CREATE OR REPLACE FUNCTION privobex_double(n integer, OUT doubled integer) AS $$ SELECT n * 2 $$ LANGUAGE sql;"

@@ -19,85 +19,86 @@ namespace Privobex.Agents
 
     public static class FileOperationsExecuter
     {
+        public static T As<T>(this IFileOperationsExecuter agent) where T : class => ((PrivobexAgentClientBase)agent).As<T>();
         /// <summary>
         /// The delegate cast chooses which agent overload CallMethod receives. Here it is the one
         /// taking IEnumerable&lt;string&gt;, so the params array is passed as that sequence.
         /// </summary>
         public static string CombinePath(this IFileOperationsExecuter agent, params string[] paths)
-            => agent.As<RemoteMethodExecuter>().CallMethod<string>((Func<IEnumerable<string>, string>)agent.CombinePath, paths);
+            => agent.As<RemoteMethodExecuter>().CallMethod<string>((Func<IEnumerable<string>, string>)LocalFileOperations.CombinePath, (object)paths);
         public static string CanonicalizePath(this IFileOperationsExecuter agent, string path)
-            => agent.As<RemoteMethodExecuter>().CallMethod<string>((Func<string, string>)agent.CanonicalizePath, path);
+            => agent.As<RemoteMethodExecuter>().CallMethod<string>((Func<string, string>)LocalFileOperations.CanonicalizePath, path);
         public static void CopyFile(this IFileOperationsExecuter agent, string sourcePath, string targetPath, bool overwrite)
-            => agent.As<RemoteMethodExecuter>().CallMethod((Action<string, string, bool>)agent.CopyFile, sourcePath, targetPath, overwrite);
+            => agent.As<RemoteMethodExecuter>().CallMethod((Action<string, string, bool>)LocalFileOperations.CopyFile, sourcePath, targetPath, overwrite);
         public static SlimDirectoryInfo GetDirectoryInfo(this IFileOperationsExecuter agent, string path)
-            => agent.As<RemoteMethodExecuter>().CallMethod<SlimDirectoryInfo>((Func<string, SlimDirectoryInfo>)agent.GetDirectoryInfo, path);
+            => agent.As<RemoteMethodExecuter>().CallMethod<SlimDirectoryInfo>((Func<string, SlimDirectoryInfo>)LocalFileOperations.GetDirectoryInfo, path);
         /// <summary>
         /// CallMethod is asked for the concrete List&lt;SlimFileSystemInfo&gt; that the delegate
         /// returns, and the caller sees it as IList.
         /// </summary>
         public static IList<SlimFileSystemInfo> GetFileSystemInfos(this IFileOperationsExecuter agent, string path, MaskingContext mask)
-            => agent.As<RemoteMethodExecuter>().CallMethod<List<SlimFileSystemInfo>>((Func<string, MaskingContext, List<SlimFileSystemInfo>>)agent.GetFileSystemInfos, path, mask);
+            => agent.As<RemoteMethodExecuter>().CallMethod<List<SlimFileSystemInfo>>((Func<string, MaskingContext, List<SlimFileSystemInfo>>)LocalFileOperations.GetFileSystemInfos, path, mask);
         public static SlimFileInfo GetFileInfo(this IFileOperationsExecuter agent, string path)
-            => agent.As<RemoteMethodExecuter>().CallMethod<SlimFileInfo>((Func<string, SlimFileInfo>)agent.GetFileInfo, path);
+            => agent.As<RemoteMethodExecuter>().CallMethod<SlimFileInfo>((Func<string, SlimFileInfo>)LocalFileOperations.GetFileInfo, path);
         public static bool FileExists(this IFileOperationsExecuter agent, string path)
-            => agent.As<RemoteMethodExecuter>().CallMethod<bool>((Func<string, bool>)agent.FileExists, path);
+            => agent.As<RemoteMethodExecuter>().CallMethod<bool>((Func<string, bool>)LocalFileOperations.FileExists, path);
         public static bool DirectoryExists(this IFileOperationsExecuter agent, string path)
-            => agent.As<RemoteMethodExecuter>().CallMethod<bool>((Func<string, bool>)agent.DirectoryExists, path);
+            => agent.As<RemoteMethodExecuter>().CallMethod<bool>((Func<string, bool>)LocalFileOperations.DirectoryExists, path);
         public static void CreateDirectory(this IFileOperationsExecuter agent, string path)
-            => agent.As<RemoteMethodExecuter>().CallMethod((Action<string>)agent.CreateDirectory, path);
+            => agent.As<RemoteMethodExecuter>().CallMethod((Action<string>)LocalFileOperations.CreateDirectory, path);
         /// <summary>
         /// If CallMethod takes params object[], a bare string[] would bind as that whole argument
         /// list through array covariance. The cast to object passes the array as one argument.
         /// </summary>
         public static void DeleteFiles(this IFileOperationsExecuter agent, string[] fileNames)
-            => agent.As<RemoteMethodExecuter>().CallMethod((Action<string[]>)agent.DeleteFiles, (object)fileNames);
+            => agent.As<RemoteMethodExecuter>().CallMethod((Action<string[]>)LocalFileOperations.DeleteFiles, (object)fileNames);
         public static void ClearDirectory(this IFileOperationsExecuter agent, string path)
-            => agent.As<RemoteMethodExecuter>().CallMethod((Action<string>)agent.ClearDirectory, path);
+            => agent.As<RemoteMethodExecuter>().CallMethod((Action<string>)LocalFileOperations.ClearDirectory, path);
         /// <summary>
         /// The (object) cast keeps the directory array as a single argument, as in DeleteFiles.
         /// </summary>
         public static void DeleteDirectories(this IFileOperationsExecuter agent, string[] directoryNames)
-            => agent.As<RemoteMethodExecuter>().CallMethod((Action<string[]>)agent.DeleteDirectories, (object)directoryNames);
+            => agent.As<RemoteMethodExecuter>().CallMethod((Action<string[]>)LocalFileOperations.DeleteDirectories, (object)directoryNames);
         /// <summary>
         /// The three-argument form returns whatever Stream the call yields; the caller owns it and
         /// must dispose it.
         /// </summary>
         public static Stream OpenFile(this IFileOperationsExecuter agent, string path, FileMode fileMode, FileAccess fileAccess)
-            => agent.As<RemoteMethodExecuter>().CallMethod<Stream>((Func<string, FileMode, FileAccess, Stream>)agent.OpenFile, path, fileMode, fileAccess);
+            => agent.OpenFileAsync(path, fileMode, fileAccess).GetAwaiter().GetResult();
         public static void SetAttributes(this IFileOperationsExecuter agent, string path, FileAttributes fileAttributes)
-            => agent.As<RemoteMethodExecuter>().CallMethod((Action<string, FileAttributes>)agent.SetAttributes, path, fileAttributes);
+            => agent.As<RemoteMethodExecuter>().CallMethod((Action<string, FileAttributes>)LocalFileOperations.SetAttributes, path, fileAttributes);
         public static void SetLastWriteTime(this IFileOperationsExecuter agent, string path, System.DateTime lastModified)
-            => agent.As<RemoteMethodExecuter>().CallMethod((Action<string, System.DateTime>)agent.SetLastWriteTime, path, lastModified);
+            => agent.As<RemoteMethodExecuter>().CallMethod((Action<string, System.DateTime>)LocalFileOperations.SetLastWriteTime, path, lastModified);
         public static System.IO.FileAttributes GetAttributes(this IFileOperationsExecuter agent, string path)
-            => agent.As<RemoteMethodExecuter>().CallMethod<System.IO.FileAttributes>((Func<string, System.IO.FileAttributes>)agent.GetAttributes, path);
+            => agent.As<RemoteMethodExecuter>().CallMethod<System.IO.FileAttributes>((Func<string, System.IO.FileAttributes>)LocalFileOperations.GetAttributes, path);
         /// <summary>
         /// Source and destination names are passed as parallel arrays alongside their directories,
         /// together with the overwrite and create-directory flags.
         /// </summary>
         public static void FileCopyBatch(this IFileOperationsExecuter agent, string sourceDirName, string[] sourceFileNames, string destDirName, string[] destFileNames, bool overwrite, bool createDirectory)
-            => agent.As<RemoteMethodExecuter>().CallMethod((Action<string, string[], string, string[], bool, bool>)agent.FileCopyBatch, sourceDirName, sourceFileNames, destDirName, destFileNames, overwrite, createDirectory);
+            => agent.As<RemoteMethodExecuter>().CallMethod((Action<string, string[], string, string[], bool, bool>)LocalFileOperations.FileCopyBatch, sourceDirName, sourceFileNames, destDirName, destFileNames, overwrite, createDirectory);
         public static void MoveDirectory(this IFileOperationsExecuter agent, string sourceDirName, string destDirName)
-            => agent.As<RemoteMethodExecuter>().CallMethod((Action<string, string>)agent.MoveDirectory, sourceDirName, destDirName);
+            => agent.As<RemoteMethodExecuter>().CallMethod((Action<string, string>)LocalFileOperations.MoveDirectory, sourceDirName, destDirName);
         public static void MoveFile(this IFileOperationsExecuter agent, string sourceFileName, string targetFileName, bool overwrite)
-            => agent.As<RemoteMethodExecuter>().CallMethod((Action<string, string, bool>)agent.MoveFile, sourceFileName, targetFileName, overwrite);
+            => agent.As<RemoteMethodExecuter>().CallMethod((Action<string, string, bool>)LocalFileOperations.MoveFile, sourceFileName, targetFileName, overwrite);
         public static string GetBaseWorkingDirectory(this IFileOperationsExecuter agent)
-            => agent.As<RemoteMethodExecuter>().CallMethod<string>((Func<string>)agent.GetBaseWorkingDirectory);
+            => agent.As<RemoteMethodExecuter>().CallMethod<string>((Func<string>)LocalFileOperations.GetBaseWorkingDirectory);
         public static void CreateZipFile(this IFileOperationsExecuter agent, string sourcePath, string targetFileName)
-            => agent.As<RemoteMethodExecuter>().CallMethod((Action<string, string>)agent.CreateZipFile, sourcePath, targetFileName);
+            => agent.As<RemoteMethodExecuter>().CallMethod((Action<string, string>)LocalFileOperations.CreateZipFile, sourcePath, targetFileName);
         public static void ExtractZipFile(this IFileOperationsExecuter agent, string sourceFileName, string targetPath, bool overwrite)
-            => agent.As<RemoteMethodExecuter>().CallMethod((Action<string, string, bool>)agent.ExtractZipFile, sourceFileName, targetPath, overwrite);
+            => agent.As<RemoteMethodExecuter>().CallMethod((Action<string, string, bool>)LocalFileOperations.ExtractZipFile, sourceFileName, targetPath, overwrite);
         public static void DeleteFile(this IFileOperationsExecuter agent, string fileName)
-            => agent.As<RemoteMethodExecuter>().CallMethod((Action<string>)agent.DeleteFile, fileName);
+            => agent.As<RemoteMethodExecuter>().CallMethod((Action<string>)LocalFileOperations.DeleteFile, fileName);
         /// <summary>
         /// Async variants use CallMethodAsync with a Task-returning delegate, so the caller awaits
         /// the agent call instead of blocking.
         /// </summary>
         public static Task DeleteFileAsync(this IFileOperationsExecuter agent, string fileName)
-            => agent.As<RemoteMethodExecuter>().CallMethodAsync((Func<string, Task>)agent.DeleteFileAsync, fileName);
+            => agent.As<RemoteMethodExecuter>().CallMethodAsync((Action<string>)LocalFileOperations.DeleteFile, fileName);
         public static void DeleteDirectory(this IFileOperationsExecuter agent, string dirName)
-            => agent.As<RemoteMethodExecuter>().CallMethod((Action<string>)agent.DeleteDirectory, dirName);
+            => agent.As<RemoteMethodExecuter>().CallMethod((Action<string>)LocalFileOperations.DeleteDirectory, dirName);
         public static Task DeleteDirectoryAsync(this IFileOperationsExecuter agent, string dirName)
-            => agent.As<RemoteMethodExecuter>().CallMethodAsync((Func<string, Task>)agent.DeleteDirectoryAsync, dirName);
+            => agent.As<RemoteMethodExecuter>().CallMethodAsync((Action<string>)LocalFileOperations.DeleteDirectory, dirName);
         ///<summary>Reads file into byte array</summary>
         public static byte[] ReadFileBytes(this IFileOperationsExecuter agent, string path)
         {

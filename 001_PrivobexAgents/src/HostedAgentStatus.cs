@@ -1,6 +1,7 @@
 /*
  * Read-only lists of the assemblies and extensions that an agent reports.
  */
+using System;
 using System.Collections.Generic;
 using System.Reflection;
 
@@ -11,5 +12,13 @@ namespace Privobex.Agents
     {
         public IReadOnlyList<AssemblyName> Assemblies { get; }
         public IReadOnlyList<AgentExtensionInfo> Extensions { get; }
+        public IReadOnlyCollection<Guid> ActiveSessions { get; set; }
+        public string Version { get; set; }
+        public string ProcesserArchitecture { get; set; }
+        public string DecimalSeparator { get; set; }
+        public string DirectorySeperator { get; set; }
+        public string Encoding { get; set; }
+        public string NewLine { get; set; }
+        public string OSVersion { get; set; }
     }
 }

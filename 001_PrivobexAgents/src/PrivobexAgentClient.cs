@@ -22,7 +22,7 @@ namespace Privobex.Agents
     /// Provides remote execution via the Privobex Agent protocol.
     /// </summary>
     [Undisclosed]
-    public sealed class PrivobexAgentClient : PrivobexAgentClientBase, IRemoteMethodExecuter
+    public sealed partial class PrivobexAgentClient : PrivobexAgentClientBase, IRemoteMethodExecuter
     {
         /// <summary>
         /// Invokes the specified instance or static method and returns the result.

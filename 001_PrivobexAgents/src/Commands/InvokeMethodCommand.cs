@@ -3,6 +3,7 @@
  * InvokeMethodAsync on HostedAgentProcess.Instance.Instance, and returns the awaited result.
  */
 using System;
+using System.IO;
 using System.Reflection;
 using System.Threading.Tasks;
 using Privobex.Agents;
@@ -20,5 +21,15 @@ namespace Privobex.Agents.Commands
     public object[] Arguments { get; set; }
 
     public override async Task<object> GetResponseAsync() => await HostedAgentProcess.Instance.Instance.InvokeMethodAsync(this.Method, this.TargetObject, this.Arguments);
+
+    protected override void Serialize(Stream stream) => RemoteMethodSerializer.Serialize(this.Method, this.TargetObject, this.Arguments, stream);
+
+    protected override void Deserialize(Stream stream)
+    {
+      var call = RemoteMethodSerializer.Deserialize(stream);
+      this.Method = call.Method;
+      this.TargetObject = call.TargetObject;
+      this.Arguments = call.Arguments;
+    }
   }
 }

@@ -24,7 +24,7 @@ namespace Privobex.Tests
             return new PrivobexAgentClient(new Uri("http://127.0.0.1:" + port + "/"));
         });
 
-        private static PrivobexAgentClient Agent => agent.Value;
+        internal static PrivobexAgentClient Agent => agent.Value;
 
         private static string NewFolder()
         {

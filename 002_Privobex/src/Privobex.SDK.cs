@@ -29,7 +29,7 @@ namespace Privobex
         public static IEnumerable<ServerInfo> GetServers(bool includeInactive) => Current.GetServers(includeInactive);
         public static IEnumerable<ServerRoleInfo> GetServerRoles() => Current.GetServerRoles();
         public static IEnumerable<ServerInfo> GetServersInEnvironment(int environmentId) => Current.GetServersInEnvironment(environmentId);
-        public static IEnumerable<ServerInfo> GetServersInRole(int roleId) => null;
+        public static IEnumerable<ServerInfo> GetServersInRole(int roleId) => Current.GetServersInRole(roleId);
         public static IEnumerable<ProjectInfo> GetProjects() => Current.GetProjects();
 
         /// <summary>

@@ -109,7 +109,7 @@ namespace Privobex.Extensibility.RaftRepositories
                 entryName = entryName.Replace('/', '\\');
                 entry = this.GetEntry(entryName);
                 if (entry == null)
-                    return null;
+                    return Task.FromResult<Stream>(null);
             }
 
             // Copies the entry into a temporary stream sized from the entry length, so the
@@ -159,9 +159,10 @@ namespace Privobex.Extensibility.RaftRepositories
         public override Task<IEnumerable<string>> GetProjectsAsync(bool recursive)
         {
             // Maps each entry path to a project name and removes duplicates, ignoring case;
-            // entries outside projects/ map to null.
+            // entries outside projects/ map to null and are left out.
             return Task.FromResult(this.GetEntries()
                 .Select(e => GetProjectName(e.FullName))
+                .Where(n => n != null)
                 .Distinct(StringComparer.OrdinalIgnoreCase)
             );
 
@@ -322,8 +323,8 @@ namespace Privobex.Extensibility.RaftRepositories
             {
                 var parts = entry.FullName.Split(new[] { '/', '\\' }, 2);
                 // Entries directly at the root, such as variables, have no folder segment and are
-                // skipped.
-                if (parts.Length < 2)
+                // skipped, as are folder entries, which have no name.
+                if (parts.Length < 2 || entry.Name.Length == 0)
                     continue;
 
                 var rt = TryParseStandardTypeName(parts[0]);

@@ -92,6 +92,23 @@ namespace Privobex.Tests
             protected override ExtendedRichDescription GetDescription(IOperationConfiguration config) => throw new InvalidOperationException();
         }
 
+        [Serializable]
+        public sealed class PackageConfig : PersistedConfiguration
+        {
+            [Persistent, ConfigurationKey]
+            public string Name { get; set; }
+            public CollectedUniversalPackageData Data { get; set; }
+        }
+
+        [Serializable]
+        public sealed class CollectPackage : CollectOperation<PackageConfig>
+        {
+            public override Task<PackageConfig> CollectConfigAsync(IOperationCollectionContext context)
+                => Complete(new PackageConfig { Name = "pkg", Data = new CollectedUniversalPackageData { Path = "/p", Cached = true, User = "u" } });
+
+            protected override ExtendedRichDescription GetDescription(IOperationConfiguration config) => new ExtendedRichDescription(new RichDescription("Collect"));
+        }
+
         private static string MakeRaft()
         {
             var path = Path.Combine(Path.GetTempPath(), "raft-" + Guid.NewGuid().ToString("N") + ".zip");
@@ -192,6 +209,19 @@ namespace Privobex.Tests
             var statement = new ActionStatement("Ensure-File", new Dictionary<string, string> { ["Name"] = "a.txt", ["Text"] = "hi" });
             Assert.Equal("Ensure a.txt with hi", Operation.GetLogScopeName(typeof(EnsureFile), statement));
             Assert.Equal(typeof(Shell).FullName, Operation.GetLogScopeName(typeof(Shell), statement));
+        }
+
+        [Fact]
+        public async Task CollectOperationCollectsAndStoresPackageData()
+        {
+            var operation = new CollectPackage();
+            var store = new ConfigurationPersistenceContext();
+            var config = (PackageConfig)await ((ICollectingOperation)operation).CollectAsync(new Context());
+            await operation.StoreAsync(config, store);
+            Assert.Same(config, store.Configurations[Tuple.Create("PackageConfig", "pkg")]);
+
+            var data = (CollectedUniversalPackageData)SlimBinaryFormatter.DeserializeFromByteArray(SlimBinaryFormatter.SerializeToByteArray(config.Data));
+            Assert.Equal(("/p", true, "u"), (data.Path, data.Cached, data.User));
         }
 
         [Fact]

@@ -64,9 +64,16 @@ namespace Privobex.Web.Controls
         bool? IsIdRequired { get; }
     }
 
+    /// <summary>
+    /// The first values match ValidationDataType, which ValidatingTextBox casts to this type.
+    /// </summary>
     public enum ValidationType
     {
         None,
+        Integer,
+        Double,
+        Date,
+        Currency,
         RegEx
     }
 

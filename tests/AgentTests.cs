@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Privobex.Agents;
-using Privobex.Agents.Hosting;
 using Privobex.IO;
 using Xunit;
 
@@ -14,15 +14,35 @@ namespace Privobex.Tests
 {
     public class AgentTests
     {
+        /// <summary>
+        /// Starts the host the way the README does, on a free loopback port with a temporary root
+        /// folder and this process as its parent, and waits until it answers.
+        /// </summary>
         private static readonly Lazy<PrivobexAgentClient> agent = new Lazy<PrivobexAgentClient>(() =>
         {
             var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
             listener.Start();
             int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            HostedAgentProcess.Run(new[] { port.ToString() }, () => { });
-            return new PrivobexAgentClient(new Uri("http://127.0.0.1:" + port + "/"));
+            Environment.SetEnvironmentVariable("PRIVOBEX_AGENT_TEST", "set");
+            var host = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Privobex.Agents.Host.exe");
+            Process.Start(new ProcessStartInfo("mono", $"\"{host}\" {port} {Process.GetCurrentProcess().Id} \"{AgentRoot}\"") { UseShellExecute = false });
+            var client = new PrivobexAgentClient(new Uri("http://127.0.0.1:" + port + "/"));
+            for (int i = 0; ; i++)
+            {
+                try
+                {
+                    client.GetTempPathAsync().GetAwaiter().GetResult();
+                    return client;
+                }
+                catch (Exception) when (i < 100)
+                {
+                    Thread.Sleep(200);
+                }
+            }
         });
+
+        private static readonly string AgentRoot = NewFolder();
 
         internal static PrivobexAgentClient Agent => agent.Value;
 
@@ -64,7 +84,6 @@ namespace Privobex.Tests
         {
             Assert.Equal(Path.Combine("a", "b", "c"), Agent.CombinePath("a", "b", "c"));
             Assert.Equal(Path.Combine("x", "y"), Agent.CombinePath("x", "y"));
-            Environment.SetEnvironmentVariable("PRIVOBEX_AGENT_TEST", "set");
             Assert.Equal("set", await Agent.GetEnvironmentVariableValueAsync("PRIVOBEX_AGENT_TEST"));
         }
 
@@ -75,8 +94,8 @@ namespace Privobex.Tests
             Assert.Equal(Path.DirectorySeparatorChar.ToString(), status.DirectorySeperator);
             Assert.Contains(Agent.SessionId, status.ActiveSessions);
             Assert.Equal(Environment.NewLine, Agent.NewLine);
-            Assert.Equal(Path.Combine(Path.GetTempPath(), "Privobex", "Temp"), await Agent.GetTempPathAsync());
-            Assert.Equal(Path.Combine(Path.GetTempPath(), "Privobex"), await Agent.GetAgentRootPathAsync());
+            Assert.Equal(Path.Combine(AgentRoot, "Temp"), await Agent.GetTempPathAsync());
+            Assert.Equal(AgentRoot, await Agent.GetAgentRootPathAsync());
         }
 
         [Fact]
@@ -151,24 +170,20 @@ namespace Privobex.Tests
         }
 
         [Fact]
-        public async Task ProcessesRunOnTheAgentAndLocally()
+        public async Task ProcessesRunOnTheAgentAndReportOutputAndExitCode()
         {
-            using (var process = Agent.CreateProcess(new RemoteProcessStartInfo { FileName = "/bin/sh", Arguments = "-c \"sleep 1\"" }))
-            {
-                process.Start();
-                var wait = process.WaitAsync(CancellationToken.None);
-                Assert.Same(wait, await Task.WhenAny(wait, Task.Delay(15000)));
-            }
-
             var output = new List<string>();
-            using (var local = new LocalProcess(new RemoteProcessStartInfo { FileName = "/bin/sh", Arguments = "-c \"echo hi; exit 3\"" }))
+            var errors = new List<string>();
+            using (var process = Agent.CreateProcess(new RemoteProcessStartInfo { FileName = "/bin/sh", Arguments = "-c \"echo hi; echo oops >&2; exit 3\"" }))
             {
-                local.OutputDataReceived += (s, e) => output.Add(e.Data);
-                local.Start();
-                await local.WaitAsync(CancellationToken.None);
-                Assert.Equal(3, local.ExitCode);
+                process.OutputDataReceived += (s, e) => output.Add(e.Data);
+                process.ErrorDataReceived += (s, e) => errors.Add(e.Data);
+                process.Start();
+                await process.WaitAsync(CancellationToken.None);
+                Assert.Equal(3, process.ExitCode);
             }
             Assert.Equal(new[] { "hi" }, output.ToArray());
+            Assert.Equal(new[] { "oops" }, errors.ToArray());
         }
     }
 }

@@ -204,7 +204,7 @@ namespace Privobex.Tests
             Assert.True(operation.Compare(after).AreEqual);
             await ((ICollectingOperation)operation).StoreAsync(after, store);
             Assert.Same(after, store.Configurations[Tuple.Create("FileConfig", target)]);
-            Assert.Equal("exit -1", context.Messages.Single().Message);
+            Assert.Equal("exit 0", context.Messages.Single().Message);
 
             var statement = new ActionStatement("Ensure-File", new Dictionary<string, string> { ["Name"] = "a.txt", ["Text"] = "hi" });
             Assert.Equal("Ensure a.txt with hi", Operation.GetLogScopeName(typeof(EnsureFile), statement));

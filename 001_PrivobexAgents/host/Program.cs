@@ -1,6 +1,6 @@
 /*
- * Starts a hosted agent: Privobex.Agents.Host.exe <port> [parent process id]. The agent listens
- * on the loopback address until this process is ended.
+ * Starts a hosted agent: Privobex.Agents.Host.exe <port> [parent process id] [root folder]. The
+ * agent listens on the loopback address until its parent exits or this process is ended.
  */
 using System.Threading;
 using Privobex.Agents.Hosting;

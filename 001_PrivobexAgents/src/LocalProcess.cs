@@ -1,6 +1,6 @@
 /*
  * A process started on this machine. The agent also keeps the processes it starts for its clients
- * here, by id, so that they can be checked and terminated later.
+ * here, by id, with their output, so that they can be checked, read and terminated later.
  */
 using System;
 using System.Collections.Concurrent;
@@ -27,7 +27,7 @@ namespace Privobex.Agents
 
     public sealed class LocalProcess : IRemoteProcess
     {
-        private static readonly ConcurrentDictionary<Guid, LocalProcess> started = new ConcurrentDictionary<Guid, LocalProcess>();
+        private static readonly ConcurrentDictionary<Guid, Started> started = new ConcurrentDictionary<Guid, Started>();
         private readonly Process process;
         private readonly TaskCompletionSource<object> exited = new TaskCompletionSource<object>();
 
@@ -89,21 +89,42 @@ namespace Privobex.Agents
             this.process.Dispose();
         }
 
+        /// <summary>
+        /// Starts a process for a client and keeps its output and error lines until the client
+        /// reads them with GetResult.
+        /// </summary>
         internal static Guid StartNew(RemoteProcessStartInfo startInfo)
         {
-            var process = new LocalProcess(startInfo);
-            process.Start();
+            var entry = new Started(new LocalProcess(startInfo));
+            entry.Process.OutputDataReceived += (s, e) => entry.Output.Enqueue(e.Data);
+            entry.Process.ErrorDataReceived += (s, e) => entry.Errors.Enqueue(e.Data);
+            entry.Process.Start();
             var id = Guid.NewGuid();
-            started[id] = process;
+            started[id] = entry;
             return id;
         }
 
-        internal static bool IsRunning(Guid processId) => started.TryGetValue(processId, out var process) && !process.exited.Task.IsCompleted;
+        internal static bool IsRunning(Guid processId) => started.TryGetValue(processId, out var entry) && !entry.Process.exited.Task.IsCompleted;
+
+        internal static Tuple<int?, string[], string[]> GetResult(Guid processId)
+        {
+            var entry = started[processId];
+            return Tuple.Create(entry.Process.ExitCode, entry.Output.ToArray(), entry.Errors.ToArray());
+        }
 
         internal static void Terminate(Guid processId)
         {
-            if (started.TryRemove(processId, out var process))
-                process.Dispose();
+            if (started.TryRemove(processId, out var entry))
+                entry.Process.Dispose();
+        }
+
+        private sealed class Started
+        {
+            public Started(LocalProcess process) => this.Process = process;
+
+            public LocalProcess Process { get; }
+            public ConcurrentQueue<string> Output { get; } = new ConcurrentQueue<string>();
+            public ConcurrentQueue<string> Errors { get; } = new ConcurrentQueue<string>();
         }
     }
 }

@@ -139,6 +139,9 @@ namespace Privobex.Agents
                     // the top of a pass throws.
                     await Task.WhenAny(task, Task.Delay(5000, cancellationToken)).ConfigureAwait(false);
                 } while (!cancellationToken.IsCancellationRequested && (!task.IsCompleted || task.Result));
+
+                if (!cancellationToken.IsCancellationRequested)
+                    this.RaiseResult(await RemoteExecutions.GetProcessResult(this.processId).ConfigureAwait(false));
             }
             public void Wait(CancellationToken cancellationToken)
             {
@@ -159,6 +162,22 @@ namespace Privobex.Agents
 
                     running = RemoteExecutions.IsProcessRunning(this.processId).Result;
                 }
+
+                if (!cancellationToken.IsCancellationRequested)
+                    this.RaiseResult(RemoteExecutions.GetProcessResult(this.processId).Result);
+            }
+            /// <summary>
+            /// Once the process has ended, passes on its output and error lines, its exit code and
+            /// the exit.
+            /// </summary>
+            private void RaiseResult(Tuple<int?, string[], string[]> result)
+            {
+                foreach (var line in result.Item2)
+                    this.OutputDataReceived?.Invoke(this, new ProcessDataReceivedEventArgs(line));
+                foreach (var line in result.Item3)
+                    this.ErrorDataReceived?.Invoke(this, new ProcessDataReceivedEventArgs(line));
+                this.ExitCode = result.Item1;
+                this.Exited?.Invoke(this, EventArgs.Empty);
             }
             public void Start()
             {

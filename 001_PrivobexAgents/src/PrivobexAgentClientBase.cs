@@ -95,6 +95,9 @@ namespace Privobex.Agents
         public static async Task<bool> IsProcessRunning(Guid processId)
             => (bool)await Client.InvokeMethodAsync(new MethodCallHttpContent(((Func<Guid, bool>)LocalProcess.IsRunning).Method, null, new object[] { processId })).ConfigureAwait(false);
 
+        public static async Task<Tuple<int?, string[], string[]>> GetProcessResult(Guid processId)
+            => (Tuple<int?, string[], string[]>)await Client.InvokeMethodAsync(new MethodCallHttpContent(((Func<Guid, Tuple<int?, string[], string[]>>)LocalProcess.GetResult).Method, null, new object[] { processId })).ConfigureAwait(false);
+
         public static Task TerminateProcess(Guid processId)
             => Client.InvokeMethodAsync(new MethodCallHttpContent(((Action<Guid>)LocalProcess.Terminate).Method, null, new object[] { processId }));
     }

@@ -1,6 +1,6 @@
 /*
  * The hosted agent's listener. The arguments are the loopback port to listen on and, optionally,
- * the id of a parent process whose exit stops the agent. Each request is raised as a message,
+ * the id of a parent process whose exit stops the agent (0 for none) and the agent's root folder. Each request is raised as a message,
  * run as an agent command in the session the client names, and answered in the record format that
  * PrivobexAgentClientBase reads.
  */
@@ -21,6 +21,7 @@ namespace Privobex.Agents.Hosting
     partial class HostedAgentProcess
     {
         private static InputArgs inputArgs;
+        private static string rootPath;
         private static readonly AsyncLocal<ServerSession> activeSession = new AsyncLocal<ServerSession>();
         private static readonly AsyncLocal<Action<byte[]>> jobOutput = new AsyncLocal<Action<byte[]>>();
         private readonly ConcurrentDictionary<Guid, ServerSession> sessions = new ConcurrentDictionary<Guid, ServerSession>();
@@ -30,12 +31,16 @@ namespace Privobex.Agents.Hosting
 
         internal bool Stopping { get; private set; }
 
-        internal static string GetPath() => Path.Combine(Path.GetTempPath(), "Privobex");
+        /// <summary>
+        /// The agent's root folder: the third argument, or Privobex under the temp folder.
+        /// </summary>
+        internal static string GetPath() => rootPath ?? Path.Combine(Path.GetTempPath(), "Privobex");
 
         private static void GetArgs(string[] args)
         {
             if (args.Length < 1)
-                throw new ArgumentException("Usage: <port> [parent process id]");
+                throw new ArgumentException("Usage: <port> [parent process id] [root folder]");
+            rootPath = args.Length > 2 ? args[2] : null;
             inputArgs = new InputArgs
             {
                 MessengerId = args[0],

@@ -86,8 +86,15 @@ namespace Privobex.Tests
             public string Script { get; set; }
             public int ExitCode { get; private set; }
 
+            public bool Local { get; set; }
+
             public override async Task ExecuteAsync(IOperationExecutionContext context)
-                => this.ExitCode = await this.ExecuteCommandLineLocalAsync((IRemoteOperationExecutionContext)context, new RemoteProcessStartInfo { FileName = "/bin/sh", Arguments = "-c \"" + this.Script + "\"" });
+            {
+                var startInfo = new RemoteProcessStartInfo { FileName = "/bin/sh", Arguments = "-c \"" + this.Script + "\"" };
+                this.ExitCode = this.Local
+                    ? await this.ExecuteCommandLineLocalAsync((IRemoteOperationExecutionContext)context, startInfo)
+                    : await this.ExecuteCommandLineAsync(context, startInfo);
+            }
 
             protected override ExtendedRichDescription GetDescription(IOperationConfiguration config) => throw new InvalidOperationException();
         }
@@ -225,15 +232,18 @@ namespace Privobex.Tests
         }
 
         [Fact]
-        public async Task ExecuteOperationLogsOutputAndErrors()
+        public async Task ExecuteOperationLogsOutputAndErrorsThroughTheAgentAndLocally()
         {
-            var operation = new Shell { Script = "echo done; echo broken >&2; exit 4" };
-            var messages = new List<LogMessageEventArgs>();
-            operation.MessageLogged += (s, e) => messages.Add(e);
-            await operation.ExecuteAsync(new Context());
-            Assert.Equal(4, operation.ExitCode);
-            Assert.Contains(messages, m => m.Level == MessageLevel.Debug && m.Message == "done");
-            Assert.Contains(messages, m => m.Level == MessageLevel.Error && m.Message == "broken");
+            foreach (var local in new[] { false, true })
+            {
+                var operation = new Shell { Script = "echo done; echo broken >&2; exit 4", Local = local };
+                var messages = new List<LogMessageEventArgs>();
+                operation.MessageLogged += (s, e) => messages.Add(e);
+                await operation.ExecuteAsync(new Context());
+                Assert.Equal(4, operation.ExitCode);
+                Assert.Contains(messages, m => m.Level == MessageLevel.Debug && m.Message == "done");
+                Assert.Contains(messages, m => m.Level == MessageLevel.Error && m.Message == "broken");
+            }
         }
 
         [Fact]

@@ -14,24 +14,38 @@ namespace Privobex.Agents
 {
     internal class AgentCommandHttpContent : HttpContent
     {
+        private byte[] body;
+
         public AgentCommandHttpContent(AgentCommand command) => this.Command = command;
 
         public AgentCommand Command { get; }
 
         protected virtual void WriteBody(Stream stream) => this.Command.Write(stream);
 
-        protected override Task SerializeToStreamAsync(Stream stream, TransportContext context)
+        /// <summary>
+        /// The body is built once, so the request can give its length rather than be sent in chunks.
+        /// </summary>
+        private byte[] Body
         {
-            var buffer = new MemoryStream();
-            this.WriteBody(buffer);
-            buffer.Position = 0;
-            return buffer.CopyToAsync(stream);
+            get
+            {
+                if (this.body == null)
+                {
+                    var buffer = new MemoryStream();
+                    this.WriteBody(buffer);
+                    this.body = buffer.ToArray();
+                }
+
+                return this.body;
+            }
         }
+
+        protected override Task SerializeToStreamAsync(Stream stream, TransportContext context) => stream.WriteAsync(this.Body, 0, this.Body.Length);
 
         protected override bool TryComputeLength(out long length)
         {
-            length = -1;
-            return false;
+            length = this.Body.Length;
+            return true;
         }
     }
 

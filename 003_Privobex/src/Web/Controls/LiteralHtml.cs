@@ -14,6 +14,12 @@ namespace Privobex.Web.Controls
     /// </summary>
     public sealed class LiteralHtml : Control, ISimpleControl
     {
+        public LiteralHtml()
+        {
+        }
+
+        public LiteralHtml(string text) => this.Text = text;
+
         /// <summary>
         /// The fragment of html to display.
         /// </summary>

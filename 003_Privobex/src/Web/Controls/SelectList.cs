@@ -132,13 +132,13 @@ namespace Privobex.Web.Controls
         protected override void WriteInnerHtml(SlimHtmlTextWriter writer)
         {
             // Replaces any existing class with the widget classes followed by CssClass before
-            // handing off to Render.
+            // handing off to the element writer.
             this.Attributes["class"] = "ui-widget ui-widget-content ui-corner-all " + this.CssClass;
 
             if (this.AutoPostBack)
                 this.Attributes["data-postback"] = "true";
 
-            this.Render(writer);
+            base.WriteInnerHtml(writer);
         }
 
         protected override void RenderChildren(HtmlTextWriter writer)

@@ -1,6 +1,6 @@
 /*
- * Wraps a simple control as a page control, writing nothing in the page render pass and delegating
- * WriteHtml to the wrapped Control.
+ * Wraps a simple control as a page control: the page render pass and WriteHtml both write the
+ * wrapped Control.
  */
 using System.Web.UI;
 
@@ -8,11 +8,14 @@ namespace Privobex.Web.Controls
 {
     public sealed class SimpleControlHost : Control, ISimpleControl
     {
+        public SimpleControlHost(ISimpleControl control) => this.Control = control;
+
         public ISimpleControl Control { get; private set; }
         void ISimpleControl.WriteHtml(SlimHtmlTextWriter writer) => this.Control.WriteHtml(writer);
 
         protected override void Render(HtmlTextWriter writer)
         {
+            this.Control.WriteHtml(writer as SlimHtmlTextWriter ?? new SlimHtmlTextWriter(writer));
         }
     }
 }

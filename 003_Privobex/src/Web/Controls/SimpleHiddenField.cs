@@ -27,6 +27,14 @@ namespace Privobex.Web.Controls
         {
             get { return true; }
         }
+        protected override void WriteInnerHtml(SlimHtmlTextWriter writer)
+        {
+            this.Attributes["type"] = "hidden";
+            this.Attributes["id"] = this.ClientID;
+            this.Attributes["name"] = this.UniqueID;
+            this.Attributes["value"] = this.Value;
+            base.WriteInnerHtml(writer);
+        }
         protected sealed override ControlCollection CreateControlCollection()
         {
             return new SimpleControlCollectionWrapper();

@@ -14,7 +14,7 @@ namespace Privobex.Web.Controls
             get 
             {
                 // Null when the base child collection is not a row wrapper.
-                return base.Controls as ControlCollectionWrapper<StyledTableRow>; 
+                return new ControlCollectionWrapper<StyledTableRow>(base.Controls);
             }
         }
         protected override void Initialize()
@@ -26,6 +26,9 @@ namespace Privobex.Web.Controls
         }
         protected override void WriteInnerHtml(SlimHtmlTextWriter writer)
         {
+            writer.WriteBeginTag("table");
+            foreach (string name in this.Attributes)
+                writer.WriteAttribute(name, this.Attributes[name]);
             writer.WriteAttribute("class", "styled_table " + this.CssClass);
 
             writer.Write(HtmlTextWriter.TagRightChar);
@@ -33,6 +36,8 @@ namespace Privobex.Web.Controls
             // the same writer once the rows are written.
             writer.Indent++;
             writer.WriteLine();
+            this.RenderChildren(writer);
+            writer.WriteEndTag("table");
         }
 
         protected override void RenderChildren(HtmlTextWriter writer)

@@ -10,7 +10,7 @@ namespace Privobex.Web.Controls
     {
         public ControlCollectionWrapper<StyledTableCell> Cells
         {
-            get { return base.Controls as ControlCollectionWrapper<StyledTableCell>; }
+            get { return new ControlCollectionWrapper<StyledTableCell>(base.Controls); }
         }
     }
 }

@@ -16,6 +16,8 @@ namespace Privobex.Web.Controls
         private bool validatorCreated;
         private Func<string, ValidationResults> serverValidate;
 
+        protected ClientScriptManager ClientScript => this.Page.ClientScript;
+        internal string Key => this.UniqueID;
         public string DefaultText { get; set; }
         public string ValidatorText { get; set; }
         public ValidatorDisplay ValidatorDisplay { get; set; }

@@ -2,10 +2,11 @@
  * Small helpers the controls share: HTML encoding, picking the first non-empty string, reading a
  * posted boolean, JSON for data attributes, and turning a posted password into a SecureString.
  */
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Security;
 using System.Web;
-using System.Web.Script.Serialization;
 using System.Web.UI;
 
 namespace Privobex.Web
@@ -35,7 +36,8 @@ namespace Privobex.Web
 
     public static class MiscExtensions
     {
-        public static string JsonEncode(object value) => new JavaScriptSerializer().Serialize(value);
+        public static string JsonEncode(IEnumerable<string> values)
+            => "[" + string.Join(",", values.Select(v => HttpUtility.JavaScriptStringEncode(v, true))) + "]";
 
         public static SecureString CompressAsPassword(this Control control, string value)
         {

@@ -1,4 +1,5 @@
 using System;
+using System.Web.UI;
 
 namespace Privobex.Web.Controls.SimpleHtml
 {
@@ -22,8 +23,22 @@ namespace Privobex.Web.Controls.SimpleHtml
             set { this.selected = value; }
         }
 
+        /// <summary>
+        /// Writes the option, selected when its flag is set or its value is the select's value.
+        /// </summary>
         internal void WriteHtml(SlimHtmlTextWriter writer, String selectedValue)
         {
+            writer.WriteBeginTag("option");
+            foreach (string name in this.Attributes)
+            {
+                if (name != "optgroup")
+                    writer.WriteAttribute(name, this.Attributes[name]);
+            }
+            if (this.Selected || (selectedValue != null && selectedValue == this.Value))
+                writer.WriteAttribute("selected", "selected");
+            writer.Write(HtmlTextWriter.TagRightChar);
+            writer.WriteEncodedText(this.Text ?? string.Empty);
+            writer.WriteEndTag("option");
         }
     }
 }

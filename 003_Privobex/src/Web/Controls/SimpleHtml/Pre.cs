@@ -6,6 +6,7 @@ namespace Privobex.Web.Controls.SimpleHtml
     {
         public override void WriteHtml(SlimHtmlTextWriter writer)
         {
+            base.WriteHtml(writer);
         }
     }
 }

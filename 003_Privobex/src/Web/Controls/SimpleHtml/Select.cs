@@ -31,9 +31,21 @@ namespace Privobex.Web.Controls.SimpleHtml
         }
         protected override void WriteInnerHtml(SlimHtmlTextWriter writer)
         {
+            writer.WriteBeginTag("select");
+            foreach (string name in this.Attributes)
+            {
+                if (name != "selectedValue")
+                    writer.WriteAttribute(name, this.Attributes[name]);
+            }
+            writer.WriteAttribute("class", this.CssClass);
+            writer.Write(HtmlTextWriter.TagRightChar);
+            foreach (var option in this.Items)
+                option.WriteHtml(writer, this.SelectedValue);
+            writer.WriteEndTag("select");
         }
         void ISimplePostControl.SetValue(String value)
         {
+            this.SelectedValue = value;
         }
         void ISimplePostControl.ProcessValidPost()
         {

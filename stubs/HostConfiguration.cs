@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Privobex.Extensibility.UserDirectories;
 
 namespace Privobex.Configuration
 {
@@ -25,6 +26,9 @@ namespace Privobex.Configuration
         /// <summary>Pairs of (server id, role id).</summary>
         public List<Tuple<int, int>> ServerRoleAssignments { get; } = new List<Tuple<int, int>>();
 
+        public Dictionary<int, IUserDirectory> UserDirectories { get; } = new Dictionary<int, IUserDirectory>();
+
+        public IUserDirectory CreateUserDirectory(int directoryId) => this.UserDirectories[directoryId];
         public string GetConfigValue(string configKey) => this.ConfigValues.TryGetValue(configKey, out var value) ? value : null;
         public IEnumerable<SDK.CredentialsInfo> GetCredentials() => this.Credentials;
         public IEnumerable<SDK.EnvironmentInfo> GetEnvironments() => this.Environments;

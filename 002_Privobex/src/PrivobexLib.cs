@@ -13,3 +13,16 @@ namespace Privobex
         public static UTF8Encoding UTF8Encoding { get; } = new UTF8Encoding(false);
     }
 }
+
+namespace Privobex
+{
+    /// <summary>
+    /// Argument helpers: a value that stands for null, and an integer that may not parse.
+    /// </summary>
+    public static class AH
+    {
+        public static string NullIf(string value, string nullValue) => value == nullValue ? null : value;
+
+        public static int? ParseInt(string value) => int.TryParse(value, out var result) ? result : (int?)null;
+    }
+}

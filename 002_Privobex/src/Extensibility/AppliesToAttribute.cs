@@ -28,6 +28,19 @@ namespace Privobex.Extensibility
     {
     }
 
+    [AttributeUsage(AttributeTargets.Property)]
+    public sealed class ScriptAliasAttribute : Attribute
+    {
+        public ScriptAliasAttribute(string alias) => this.Alias = alias;
+
+        public string Alias { get; }
+    }
+
+    [AttributeUsage(AttributeTargets.Property)]
+    public sealed class OutputAttribute : Attribute
+    {
+    }
+
     public sealed class ConfigurationTestResult
     {
         private ConfigurationTestResult(bool isSuccess, string errorMessage) => (this.IsSuccess, this.ErrorMessage) = (isSuccess, errorMessage);

@@ -55,7 +55,7 @@ namespace Privobex.Web
         {
             // RemoveEmptyEntries turns "a,,b" into [a, b]. The setter stores an empty string when
             // given null or an empty sequence.
-            get { return this.Value.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries); }
+            get { return (this.Value ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries); }
             set { this.Value = string.Join(",", value ?? Enumerable.Empty<string>()); }
         }
 

@@ -112,6 +112,12 @@ namespace Privobex.Web.Controls
             writer.WriteEndTag(this.tagName);
         }
 
+        protected override void OnPreRender(EventArgs e)
+        {
+            this.EnsureInitialized();
+            base.OnPreRender(e);
+        }
+
         private void EnsureInitialized()
         {
             if (!this.initialized)

@@ -57,7 +57,7 @@ namespace Privobex.Web.Controls
         /// </summary>
         public static implicit operator LiteralControl(LiteralHtml value) => new LiteralControl(value.Text);
         public static implicit operator LiteralHtml(LiteralControl value) => new LiteralHtml { Text = value.Text };
-        public static implicit operator string(LiteralHtml value) => value.Text;
+        public static implicit operator string(LiteralHtml value) => value?.Text;
         public static implicit operator LiteralHtml(string value) => new LiteralHtml { Text = value };
     }
 }

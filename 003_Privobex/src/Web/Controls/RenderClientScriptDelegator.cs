@@ -1,6 +1,6 @@
 /*
- * A delegator whose WriteHtml output is whatever the active ScriptManager writes, while its normal
- * render pass writes nothing.
+ * A delegator whose WriteHtml registers the client resources of the controls beside it with the
+ * active ScriptManager and writes those not yet written, while its normal render pass writes nothing.
  */
 using System.ComponentModel;
 using System.Web;
@@ -18,6 +18,7 @@ namespace Privobex.Web.Controls
 
         public override void WriteHtml(SlimHtmlTextWriter writer)
         {
+            ScriptManager.Active.Register(this.GetClientResources());
             ScriptManager.Active.WriteHtml(writer);
         }
     }

@@ -92,14 +92,14 @@ namespace Privobex.Agents
         public static async Task<Tuple<Guid, long, byte[]>> OpenFile(string fileName, FileMode fileMode, FileAccess fileAccess, FileShare fileShare)
             => (Tuple<Guid, long, byte[]>)await Client.ExecuteCommandAsync(new FileOpenCommand { FileName = fileName, FileMode = fileMode, FileAccess = fileAccess, FileShare = fileShare }).ConfigureAwait(false);
 
-        public static async Task<bool> IsProcessRunning(Guid processId)
-            => (bool)await Client.InvokeMethodAsync(new MethodCallHttpContent(((Func<Guid, bool>)LocalProcess.IsRunning).Method, null, new object[] { processId })).ConfigureAwait(false);
+        public static Task<bool> IsProcessRunning(Guid processId)
+            => Client.As<RemoteMethodExecuter>().CallMethodAsync<bool>((Func<Guid, bool>)LocalProcess.IsRunning, processId);
 
-        public static async Task<Tuple<int?, string[], string[]>> GetProcessResult(Guid processId)
-            => (Tuple<int?, string[], string[]>)await Client.InvokeMethodAsync(new MethodCallHttpContent(((Func<Guid, Tuple<int?, string[], string[]>>)LocalProcess.GetResult).Method, null, new object[] { processId })).ConfigureAwait(false);
+        public static Task<Tuple<int?, string[], string[]>> GetProcessResult(Guid processId)
+            => Client.As<RemoteMethodExecuter>().CallMethodAsync<Tuple<int?, string[], string[]>>((Func<Guid, Tuple<int?, string[], string[]>>)LocalProcess.GetResult, processId);
 
         public static Task TerminateProcess(Guid processId)
-            => Client.InvokeMethodAsync(new MethodCallHttpContent(((Action<Guid>)LocalProcess.Terminate).Method, null, new object[] { processId }));
+            => Client.As<RemoteMethodExecuter>().CallMethodAsync((Action<Guid>)LocalProcess.Terminate, processId);
     }
 
     /// <summary>

@@ -1,12 +1,13 @@
 /*
  * A unit of work that is sent to an agent and run there by its executer. Data the job writes out
- * while it runs comes back to the caller's executer, and the result is returned when it ends.
+ * while it runs comes back to the caller's executer, and the result is returned when it ends. A
+ * job and its result are written in JobStartCommand's format: a one-object reference collection.
  */
 using System;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
-using Privobex.Agents.Reflection;
+using Privobex.Agents.Commands;
 
 namespace Privobex.Agents
 {
@@ -39,19 +40,8 @@ namespace Privobex.Agents
 
         public static RemoteJob DeserializeJob(Stream stream) => (RemoteJob)DeserializeResult(stream);
 
-        public static void SerializeResult(object result, Stream stream)
-        {
-            var collection = new AgentObjectReferenceCollection(null);
-            collection.Add(result);
-            collection.SerializeToStream(stream);
-        }
+        public static void SerializeResult(object result, Stream stream) => new JobStartCommand().SerializeResponse(stream, result);
 
-        public static object DeserializeResult(Stream stream)
-        {
-            var collection = new AgentObjectReferenceCollection(null);
-            collection.LoadFromStream(stream);
-            collection.ResolveObjectReferences();
-            return collection.Objects[0];
-        }
+        public static object DeserializeResult(Stream stream) => new JobStartCommand().DeserializeResponse(stream);
     }
 }

@@ -1,8 +1,8 @@
 /*
  * The hosted agent's listener. The arguments are the loopback port to listen on and, optionally,
- * the id of a parent process whose exit stops the agent (0 for none) and the agent's root folder. Each request is raised as a message,
- * run as an agent command in the session the client names, and answered in the record format that
- * PrivobexAgentClientBase reads.
+ * the id of a parent process whose exit stops the agent (0 for none) and the agent's root folder.
+ * Each request is raised as a message, run as an agent command in the session the client names,
+ * and answered in the record format that PrivobexAgentClientBase reads.
  */
 using System;
 using System.Collections.Concurrent;

@@ -61,7 +61,7 @@ namespace Privobex.Web.Controls
         public bool Enabled { get; set; } = true;
         public bool IsEnabled => this.Enabled;
         public bool IsValid { get; set; } = true;
-        protected ElementClientScript ClientScript => new ElementClientScript();
+        protected ElementClientScript ClientScript => new ElementClientScript(this);
 
         public string GetAttribute(string name) => this.Attributes[name];
         public void AddAttribute(string name, string value) => this.Attributes[name] = value;
@@ -127,10 +127,12 @@ namespace Privobex.Web.Controls
             }
         }
 
-        IEnumerable<ClientResource> ISimpleClientResourceConsumer.GetClientResources()
-            => this.GetClientResources().Concat(this.HasControls() ? this.Controls.ExpandSimpleControls().OfType<ISimpleClientResourceConsumer>().SelectMany(c => c.GetClientResources()) : Enumerable.Empty<ClientResource>());
+        private IEnumerable<ISimpleControl> SimpleChildren => this.HasControls() ? this.Controls.ExpandSimpleControls() : Enumerable.Empty<ISimpleControl>();
 
-        IEnumerable<ISimpleControl> ISimpleControlContainer.GetChildControls() => this.HasControls() ? this.Controls.ExpandSimpleControls() : Enumerable.Empty<ISimpleControl>();
+        IEnumerable<ClientResource> ISimpleClientResourceConsumer.GetClientResources()
+            => this.GetClientResources().Concat(this.SimpleChildren.OfType<ISimpleClientResourceConsumer>().SelectMany(c => c.GetClientResources()));
+
+        IEnumerable<ISimpleControl> ISimpleControlContainer.GetChildControls() => this.SimpleChildren;
 
         public override string ToString()
         {
@@ -147,10 +149,14 @@ namespace Privobex.Web.Controls
     /// </summary>
     public sealed class ElementClientScript
     {
+        private readonly Element element;
+
+        public ElementClientScript(Element element) => this.element = element;
+
         public void RegisterStartupScript(string key, string script)
         {
             JQuery.IncludedScript.AddSource(r => script);
-            ScriptManager.Active.Register(new ClientResource[] { JQuery.IncludedScript });
+            JQuery.WriteReadyFunction(this.element);
         }
     }
 

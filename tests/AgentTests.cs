@@ -15,8 +15,9 @@ namespace Privobex.Tests
     public class AgentTests
     {
         /// <summary>
-        /// Starts the host the way the README does, on a free loopback port with a temporary root
-        /// folder and this process as its parent, and waits until it answers.
+        /// Starts the host the way the README does, from its own folder, on a free loopback port with
+        /// a temporary root folder and this process as its parent, and waits until it answers. The
+        /// jobs' assembly goes into the root's Extensions folder.
         /// </summary>
         private static readonly Lazy<PrivobexAgentClient> agent = new Lazy<PrivobexAgentClient>(() =>
         {
@@ -25,7 +26,9 @@ namespace Privobex.Tests
             int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             Environment.SetEnvironmentVariable("PRIVOBEX_AGENT_TEST", "set");
-            var host = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Privobex.Agents.Host.exe");
+            var host = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../001_PrivobexAgents/host/bin/Debug/net48/Privobex.Agents.Host.exe"));
+            Directory.CreateDirectory(Path.Combine(AgentRoot, "Extensions"));
+            File.Copy(typeof(EchoJob).Assembly.Location, Path.Combine(AgentRoot, "Extensions", "Privobex.Tests.Jobs.dll"));
             Process.Start(new ProcessStartInfo("mono", $"\"{host}\" {port} {Process.GetCurrentProcess().Id} \"{AgentRoot}\"") { UseShellExecute = false });
             var client = new PrivobexAgentClient(new Uri("http://127.0.0.1:" + port + "/"));
             for (int i = 0; ; i++)
@@ -51,32 +54,6 @@ namespace Privobex.Tests
             var path = Path.Combine(Path.GetTempPath(), "privobex-agent-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(path);
             return path;
-        }
-
-        [Serializable]
-        public sealed class EchoJob : RemoteJob
-        {
-            [NonSerialized]
-            public List<string> Received = new List<string>();
-            public string Text;
-            public bool WaitForCancel;
-
-            public override RemoteJobExecuter Executer => new EchoExecuter();
-        }
-
-        public sealed class EchoExecuter : RemoteJobExecuter
-        {
-            public override async Task<object> ExecuteAsync(RemoteJob job, RemoteJobExecutionContext context, CancellationToken cancellationToken)
-            {
-                var echo = (EchoJob)job;
-                context.WriteToStream(Encoding.UTF8.GetBytes("started " + echo.Text));
-                if (echo.WaitForCancel)
-                    await Task.Delay(Timeout.Infinite, cancellationToken);
-                return echo.Text.ToUpperInvariant();
-            }
-
-            public override void HandleResponseData(RemoteJob job, Stream data)
-                => ((EchoJob)job).Received.Add(new StreamReader(data).ReadToEnd());
         }
 
         [Fact]
@@ -184,6 +161,21 @@ namespace Privobex.Tests
             }
             Assert.Equal(new[] { "hi" }, output.ToArray());
             Assert.Equal(new[] { "oops" }, errors.ToArray());
+        }
+
+        [Fact]
+        public async Task WaitingOnATerminatedProcessEndsWithItsExit()
+        {
+            using (var process = Agent.CreateProcess(new RemoteProcessStartInfo { FileName = "/bin/sleep", Arguments = "30" }))
+            {
+                bool exited = false;
+                process.Exited += (s, e) => exited = true;
+                process.Start();
+                process.Terminate();
+                await process.WaitAsync(CancellationToken.None);
+                Assert.True(exited);
+                Assert.NotNull(process.ExitCode);
+            }
         }
     }
 }

@@ -114,8 +114,8 @@ namespace Privobex.Agents
 
         internal static void Terminate(Guid processId)
         {
-            if (started.TryRemove(processId, out var entry))
-                entry.Process.Dispose();
+            if (started.TryGetValue(processId, out var entry))
+                entry.Process.Terminate();
         }
 
         private sealed class Started

@@ -1,14 +1,16 @@
 /*
  * Stand-in for the host product's execution engine, which is not part of this code: the statement
  * an operation is configured from, runtime variable names, the operation's configuration and
- * progress, and the contexts an operation runs and collects in. The agent is the Privobex.Agents
- * client of the server the operation runs on; the log is where the operation's messages go.
+ * progress, and the contexts an operation runs and collects in, with OperationContext as the one
+ * the host hands in. The agent is the Privobex.Agents client of the server the operation runs on;
+ * the log is where the operation's messages go.
  */
 using System;
 using System.Collections.Generic;
 using System.Threading;
 using Privobex.Agents;
 using Privobex.Diagnostics;
+using Privobex.ExecutionEngine.Executer;
 
 namespace Privobex.ExecutionEngine
 {
@@ -84,6 +86,24 @@ namespace Privobex.Extensibility.Operations
     {
         PrivobexAgentClientBase Agent { get; }
         ILogSink Log { get; }
+    }
+
+    /// <summary>
+    /// The plain context the host hands an operation: the agent of the server it runs on, the log
+    /// and the run's cancellation.
+    /// </summary>
+    public sealed class OperationContext : IOperationExecutionContext, IOperationCollectionContext, IRemoteOperationExecutionContext
+    {
+        public OperationContext(PrivobexAgentClientBase agent, ILogSink log, CancellationToken cancellationToken = default)
+        {
+            this.Agent = agent;
+            this.Log = log;
+            this.CancellationToken = cancellationToken;
+        }
+
+        public PrivobexAgentClientBase Agent { get; }
+        public ILogSink Log { get; }
+        public CancellationToken CancellationToken { get; }
     }
 
     public sealed class OperationInputState

@@ -1,6 +1,7 @@
 /*
  * Stand-in for the host product's configuration store, which is not part of this code. It holds
- * the settings in memory, as the host would hand them to the SDK through SDK.Current.
+ * the settings in memory, and MakeCurrent hands them to the SDK through SDK.Current, as the host
+ * would.
  */
 using System;
 using System.Collections.Generic;
@@ -28,6 +29,8 @@ namespace Privobex.Configuration
 
         public Dictionary<int, IUserDirectory> UserDirectories { get; } = new Dictionary<int, IUserDirectory>();
 
+        /// <summary>The host's assignment of these settings to SDK.Current.</summary>
+        public void MakeCurrent() => SDK.Current = this;
         public IUserDirectory CreateUserDirectory(int directoryId) => this.UserDirectories[directoryId];
         public string GetConfigValue(string configKey) => this.ConfigValues.TryGetValue(configKey, out var value) ? value : null;
         public IEnumerable<SDK.CredentialsInfo> GetCredentials() => this.Credentials;

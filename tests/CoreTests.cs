@@ -124,7 +124,9 @@ namespace Privobex.Tests
             {
                 conn.Open();
                 new NpgsqlCommand("CREATE OR REPLACE FUNCTION privobex_double(n integer, OUT doubled integer) AS $$ SELECT n * 2 $$ LANGUAGE sql;"
-                    + "CREATE OR REPLACE FUNCTION privobex_rows(n integer) RETURNS TABLE(\"Name\" text, \"Count\" integer) AS $$ SELECT 'row' || i, i FROM generate_series(1, n) i $$ LANGUAGE sql;", conn).ExecuteNonQuery();
+                    // A column that no property of Row takes comes first.
+                    + "DROP FUNCTION IF EXISTS privobex_rows(integer);"
+                    + "CREATE FUNCTION privobex_rows(n integer) RETURNS TABLE(note text, \"Name\" text, \"Count\" integer) AS $$ SELECT 'x', 'row' || i, i FROM generate_series(1, n) i $$ LANGUAGE sql;", conn).ExecuteNonQuery();
             }
 
             using (var context = new PostgresContext())
@@ -132,7 +134,7 @@ namespace Privobex.Tests
                 Assert.Equal(42, await context.DoubleAsync(21));
                 Assert.Equal(new[] { "row1:1", "row2:2" }, (await context.RowsAsync(2)).Select(r => r.Name + ":" + r.Count));
                 context.BeginTransaction();
-                Assert.Equal(3, context.Rows(3).Count());
+                Assert.Equal(new[] { "row1:1", "row2:2", "row3:3" }, context.Rows(3).Select(r => r.Name + ":" + r.Count));
                 context.CommitTransaction();
             }
         }

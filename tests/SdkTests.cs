@@ -46,14 +46,7 @@ namespace Privobex.Tests
             }
         }
 
-        private sealed class Context : IOperationExecutionContext, IOperationCollectionContext, IRemoteOperationExecutionContext, ILogSink
-        {
-            public readonly List<IMessage> Messages = new List<IMessage>();
-            public PrivobexAgentClientBase Agent => AgentTests.Agent;
-            public ILogSink Log => this;
-            public CancellationToken CancellationToken => CancellationToken.None;
-            void ILogSink.Log(IMessage message) => this.Messages.Add(message);
-        }
+        private static OperationContext NewContext() => new OperationContext(AgentTests.Agent, (ILogSink)Logger.Null);
 
         [Serializable]
         public sealed class FileConfig : PersistedConfiguration
@@ -121,7 +114,9 @@ namespace Privobex.Tests
             var path = Path.Combine(Path.GetTempPath(), "raft-" + Guid.NewGuid().ToString("N") + ".zip");
             using (var zip = ZipFile.Open(path, ZipArchiveMode.Create))
             {
-                zip.CreateEntry("scripts/");
+                // Folder entries, as zip -r writes them.
+                foreach (var folder in new[] { "scripts/", "projects/", "projects/P1/", "projects/P1/projects/" })
+                    zip.CreateEntry(folder);
                 foreach (var item in new Dictionary<string, string>
                 {
                     ["scripts/a.sh"] = "echo a",
@@ -196,7 +191,8 @@ namespace Privobex.Tests
         {
             var target = Path.Combine(Path.GetTempPath(), "ensure-" + Guid.NewGuid().ToString("N"));
             var operation = new EnsureFile { Template = new FileConfig { Name = target, Text = "wanted" } };
-            var context = new Context();
+            var context = NewContext();
+            var messages = new List<IMessage>();
             var store = new ConfigurationPersistenceContext();
 
             var before = await operation.CollectAsync(context);
@@ -205,13 +201,13 @@ namespace Privobex.Tests
             await operation.StoreConfigurationStatusAsync(before, differences, store);
             Assert.Equal(ConfigurationStatus.NonConformant, store.Statuses[Tuple.Create("FileConfig", target)]);
 
-            operation.MessageLogged += (s, e) => context.Messages.Add(e);
+            operation.MessageLogged += (s, e) => messages.Add(e);
             await ((IExecutingOperation)operation).ExecuteAsync(context);
             var after = await operation.CollectAsync(context);
             Assert.True(operation.Compare(after).AreEqual);
             await ((ICollectingOperation)operation).StoreAsync(after, store);
             Assert.Same(after, store.Configurations[Tuple.Create("FileConfig", target)]);
-            Assert.Equal("exit 0", context.Messages.Single().Message);
+            Assert.Equal("exit 0", messages.Single().Message);
 
             var statement = new ActionStatement("Ensure-File", new Dictionary<string, string> { ["Name"] = "a.txt", ["Text"] = "hi" });
             Assert.Equal("Ensure a.txt with hi", Operation.GetLogScopeName(typeof(EnsureFile), statement));
@@ -223,7 +219,7 @@ namespace Privobex.Tests
         {
             var operation = new CollectPackage();
             var store = new ConfigurationPersistenceContext();
-            var config = (PackageConfig)await ((ICollectingOperation)operation).CollectAsync(new Context());
+            var config = (PackageConfig)await ((ICollectingOperation)operation).CollectAsync(NewContext());
             await operation.StoreAsync(config, store);
             Assert.Same(config, store.Configurations[Tuple.Create("PackageConfig", "pkg")]);
 
@@ -239,7 +235,7 @@ namespace Privobex.Tests
                 var operation = new Shell { Script = "echo done; echo broken >&2; exit 4", Local = local };
                 var messages = new List<LogMessageEventArgs>();
                 operation.MessageLogged += (s, e) => messages.Add(e);
-                await operation.ExecuteAsync(new Context());
+                await operation.ExecuteAsync(NewContext());
                 Assert.Equal(4, operation.ExitCode);
                 Assert.Contains(messages, m => m.Level == MessageLevel.Debug && m.Message == "done");
                 Assert.Contains(messages, m => m.Level == MessageLevel.Error && m.Message == "broken");
@@ -254,7 +250,7 @@ namespace Privobex.Tests
             config.Servers.Add(new SDK.ServerInfo(1, "web"));
             config.Servers.Add(new SDK.ServerInfo(2, "db"));
             config.ServerRoleAssignments.Add(Tuple.Create(2, 7));
-            SDK.Current = config;
+            config.MakeCurrent();
 
             Assert.Equal("http://localhost/", SDK.BaseUrl);
             Assert.Equal("value", SDK.GetConfigValue("Key"));

@@ -164,9 +164,9 @@ namespace Privobex.Data
                     int j = 0;
                     foreach (var cd in parserList)
                     {
-                        // The j-th parser gets the reader, the value at ordinal j (null past
-                        // FieldCount) and the new row, which it fills in.
-                        parserList[j](result.Reader, j < result.Reader.FieldCount ? result.Reader.GetValue(j) : null, row);
+                        // The j-th parser gets the reader, the value of the column it matched
+                        // and the new row, which it fills in.
+                        parserList[j](result.Reader, result.Reader.GetValue(result.Reader.GetOrdinal(DBTable<TRow>.ColumnDescriptors[resultList[j]].ColumnName)), row);
                         ++j;
                     }
                     // Yielding inside the using keeps the reader open between rows.
@@ -245,7 +245,7 @@ namespace Privobex.Data
                     int j = 0;
                     foreach (var cd in parserList)
                     {
-                        parserList[j](result.Reader, j < result.Reader.FieldCount ? result.Reader.GetValue(j) : null, row);
+                        parserList[j](result.Reader, result.Reader.GetValue(result.Reader.GetOrdinal(DBTable<TRow>.ColumnDescriptors[resultList[j]].ColumnName)), row);
                         ++j;
                     }
                     returnList.Add(row);

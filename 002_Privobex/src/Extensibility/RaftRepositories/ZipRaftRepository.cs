@@ -171,12 +171,13 @@ namespace Privobex.Extensibility.RaftRepositories
                 if (string.IsNullOrEmpty(path) || (!path.StartsWith("projects/", StringComparison.OrdinalIgnoreCase) && !path.StartsWith("projects\\", StringComparison.OrdinalIgnoreCase)))
                     return null;
 
-                var parts = path.Split(new[] { '/', '\\' });
+                var parts = path.Split(new[] { '/', '\\' }, StringSplitOptions.RemoveEmptyEntries);
                 var names = new List<string>(parts.Length);
                 // Walks projects/name pairs from the start of the path. For example,
                 // projects/A/projects/B/scripts/x splits into projects, A, projects, B, scripts,
                 // x: the pairs at 0 and 2 add A and B, and scripts at 4 stops the walk. The bound
-                // Length - 1 keeps i + 1 inside the array.
+                // Length - 1 keeps i + 1 inside the array. Empty segments, such as the one after
+                // a folder entry's trailing slash, are dropped, so projects/A/projects/ gives A.
                 for (int i = 0; i < (parts.Length - 1); i += 2)
                 {
                     if (!parts[i].Equals("projects", StringComparison.OrdinalIgnoreCase))

@@ -4,6 +4,10 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
+using System.Text;
+using System.Web;
+using System.Web.Hosting;
 using System.Web.UI;
 using Newtonsoft.Json;
 using Privobex.Extensibility.UserDirectories;
@@ -25,6 +29,52 @@ namespace Privobex.Tests
             public bool Loud { get; set; }
             [BrowsablePath(typeof(string))]
             public string Folder { get; set; }
+        }
+
+        /// <summary>
+        /// A request for a page, posting the form given.
+        /// </summary>
+        private sealed class PostRequest : SimpleWorkerRequest
+        {
+            private readonly byte[] body;
+
+            public PostRequest(string form, TextWriter output) : base("/", Path.GetTempPath(), "page.aspx", null, output) => this.body = Encoding.UTF8.GetBytes(form);
+
+            public override string GetHttpVerbName() => "POST";
+            public override string GetKnownRequestHeader(int index)
+                => index == HeaderContentType ? "application/x-www-form-urlencoded" : index == HeaderContentLength ? this.body.Length.ToString() : base.GetKnownRequestHeader(index);
+            public override byte[] GetPreloadedEntityBody() => this.body;
+        }
+
+        private sealed class ControlsPage : Page
+        {
+            private readonly Control[] controls;
+
+            public ControlsPage(Control[] controls) => this.controls = controls;
+
+            protected override void OnInit(EventArgs e)
+            {
+                foreach (var control in this.controls)
+                    this.Controls.Add(control);
+                base.OnInit(e);
+            }
+        }
+
+        private sealed class NamingBox : Control, INamingContainer
+        {
+        }
+
+        /// <summary>
+        /// Runs a real page request that posts the form to a page of the controls given, and
+        /// returns the page's HTML.
+        /// </summary>
+        private static string Post(string form, params Control[] controls)
+        {
+            var output = new StringWriter();
+            var context = new HttpContext(new PostRequest("__EVENTTARGET=&" + form, output));
+            new ControlsPage(controls).ProcessRequest(context);
+            context.Response.Flush();
+            return output.ToString();
         }
 
         private static string Html(ISimpleControl control)
@@ -97,19 +147,73 @@ namespace Privobex.Tests
         }
 
         [Fact]
-        public void DelegatorsWriteTheScriptsOfTheControlsBesideThem()
+        public void FormFieldsCloseAndInitializeTheirInputs()
         {
-            var page = new Div();
-            var list = new SelectList { ID = "pick", AutoPostBack = true };
-            var scripts = new RenderClientScriptDelegator();
-            var ready = new RenderJQueryDocReadyDelegator();
-            page.Controls.Add(list, scripts, ready);
-            ((ISimplePostControl)list).ProcessValidPost();
+            var field = Html(new SlimFormField("Name:", new SimpleInput { ID = "name" }));
+            Assert.StartsWith("<div class=\"form_line__container\">Name:<div id=\"__field\"><input type=\"text\"", field);
+            Assert.Contains(" name=\"name\" data-field class=\"ui-widget ui-widget-content ui-corner-all txt input\">", field);
+            Assert.EndsWith("</div></div>", field);
+        }
 
-            var resources = Html(scripts);
-            Assert.Contains("AjaxProcessor.js", resources);
-            Assert.Equal(1, resources.Split(new[] { "jquery.min.js" }, StringSplitOptions.None).Length - 1);
-            Assert.Contains("$('#pick').change(function(){__doPostBack('pick','');});", Html(ready));
+        [Fact]
+        public void TextBoxesRenderInputsThatPostBack()
+        {
+            var age = new ValidatingTextBox { ID = "age", Required = true };
+            var password = new PasswordTextBox { ID = "pass" };
+            var time = new TimePicker { ID = "time" };
+            var html = Post("age=41&pass=secret&time=1%3a00%3a00+PM", age, password, time);
+            Assert.Contains("<input type=\"text\" name=\"age\" value=\"41\" id=\"age\" style=\"\" val-req=\"true\" />", html);
+            Assert.Contains("<input type=\"password\" name=\"pass\" id=\"pass\" style=\"\" />", html);
+            Assert.Contains("<input type=\"text\" name=\"time\" value=\"1:00:00 PM\" data-dispformat=\"h:mm:ss tt\" id=\"time\" style=\"\" />", html);
+            Assert.Equal(("41", 6, "1:00:00 PM"), (age.Text, password.SecureText.Length, time.Text));
+        }
+
+        [Fact]
+        public void HiddenFieldInANamingContainerKeepsItsPostedValue()
+        {
+            var hidden = new SimpleHiddenField { ID = "token" };
+            var box = new NamingBox { ID = "box" };
+            box.Controls.Add(hidden);
+            Assert.Contains("<input type=\"hidden\" id=\"box_token\" name=\"box$token\" value=\"kept\" />", Post("box%24token=kept", box));
+            Assert.Equal("kept", hidden.Value);
+        }
+
+        [Fact]
+        public void ContentAddsWebFormsControlsAsControls()
+        {
+            var div = new Div();
+            div.Controls.Add(new LiteralControl("<b>x</b>"), "text");
+            Assert.Equal("<div><b>x</b>text</div>", Html(div));
+        }
+
+        [Fact]
+        public void AttributesGivenAsContentAreSetOnTheElement()
+        {
+            var div = new Div();
+            div.Controls.Add(Attr.Id("main"), Attr.Class("wide"), "text");
+            Assert.Equal("<div id=\"main\" class=\"wide\">text</div>", Html(div));
+        }
+
+        [Fact]
+        public void DelegatorsWriteEachScriptOncePerPageForTheControlsBesideThem()
+        {
+            // Outside a request the page's scripts are those of its thread, so a new thread is a new page.
+            var html = Task.Factory.StartNew(() =>
+            {
+                var page = new Div();
+                var list = new SelectList { ID = "pick", AutoPostBack = true };
+                var city = new SimpleInput { ID = "city", AutoCompleteValues = new[] { "Oslo" } };
+                var scripts = new RenderClientScriptDelegator();
+                var ready = new RenderJQueryDocReadyDelegator();
+                page.Controls.Add(list, city, scripts, ready);
+                ((ISimplePostControl)list).ProcessValidPost();
+                return Html(page) + Html(scripts) + Html(ready);
+            }, TaskCreationOptions.LongRunning).Result;
+
+            Assert.Contains("AjaxProcessor.js", html);
+            Assert.Contains("<input type=\"text\" value autocomplete=\"off\" autocorrect=\"off\" id=\"city\"", html);
+            foreach (var once in new[] { "jquery.min.js", "$('#pick').change(function(){__doPostBack('pick','');});", "$('#city').autocomplete({source:[\"Oslo\"]});" })
+                Assert.Equal(1, html.Split(new[] { once }, StringSplitOptions.None).Length - 1);
         }
 
         [Fact]

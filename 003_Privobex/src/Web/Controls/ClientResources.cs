@@ -131,7 +131,7 @@ namespace Privobex.Web.ClientResources
                 this.Write(resource, writer);
         }
 
-        private void Write(ClientResource resource, TextWriter writer)
+        internal void Write(ClientResource resource, TextWriter writer)
         {
             if (!this.written.Add(resource))
                 return;

@@ -51,7 +51,7 @@ namespace Privobex.Web.ClientResources
         /// </summary>
         public static void WriteReadyFunction(Control control) => ScriptManager.Active.Register(new ClientResource[] { IncludedScript });
 
-        public static void WriteDocReadyFunction(TextWriter writer) => IncludedScript.WriteHtml(writer);
+        public static void WriteDocReadyFunction(TextWriter writer) => ScriptManager.Active.Write(IncludedScript, writer);
 
         public static void PostBack(Control control)
         {

@@ -118,6 +118,27 @@ namespace Privobex.Web.Controls
             base.OnPreRender(e);
         }
 
+        /// <summary>
+        /// Initializes the child elements first, since those that render themselves, such as an
+        /// input, are written without passing through WriteHtml outside a page's PreRender.
+        /// </summary>
+        protected override void RenderChildren(HtmlTextWriter writer)
+        {
+            foreach (var child in this.SimpleChildren.OfType<Element>())
+                child.EnsureInitialized();
+            base.RenderChildren(writer);
+        }
+
+        /// <summary>
+        /// An attribute added as content, such as Attr.Id("x"), is set on this element.
+        /// </summary>
+        protected override void AddedControl(Control control, int index)
+        {
+            if (control is ElementAttribute attribute)
+                this.Attributes[attribute.Name] = Convert.ToString(attribute.Value);
+            base.AddedControl(control, index);
+        }
+
         private void EnsureInitialized()
         {
             if (!this.initialized)
@@ -166,7 +187,10 @@ namespace Privobex.Web.Controls
         public string FormFieldClass { get; set; }
     }
 
-    public sealed class ElementAttribute
+    /// <summary>
+    /// An attribute given among an element's content; the element sets it, and it writes nothing.
+    /// </summary>
+    public sealed class ElementAttribute : Control
     {
         public ElementAttribute(string name, object value)
         {
@@ -214,6 +238,11 @@ namespace Privobex.Web.Controls
         /// </summary>
         public static void Add(this ControlCollection controls, object item)
         {
+            if (item is Control webControl)
+            {
+                controls.Add(webControl);
+                return;
+            }
             foreach (var control in SimpleControlCollection.ExpandControls(item))
                 controls.Add(control as Control ?? new SimpleControlHost(control));
         }

@@ -5,7 +5,9 @@
  * registers the client validation rule. Assignments to Text are ignored, so reading Text yields
  * the mask rather than the password.
  */
+using System.Collections.Specialized;
 using System.Web.UI;
+using System.Web.UI.WebControls;
 using Privobex.Web.ClientResources;
 using System.Security;
 using System.Linq;
@@ -22,6 +24,7 @@ namespace Privobex.Web.Controls
 
         public PasswordTextBox()
         {
+            this.TextMode = TextBoxMode.Password;
         }
 
         /// <summary>
@@ -52,6 +55,15 @@ namespace Privobex.Web.Controls
         void ISimplePostControl.SetValue(string value)
         {
             this.SecureText = this.CompressAsPassword(value);
+        }
+
+        /// <summary>
+        /// A posted password goes to SecureText, as through SetValue, since Text ignores it.
+        /// </summary>
+        protected override bool LoadPostData(string postDataKey, NameValueCollection postCollection)
+        {
+            ((ISimplePostControl)this).SetValue(postCollection[postDataKey]);
+            return false;
         }
 
         /// <summary>

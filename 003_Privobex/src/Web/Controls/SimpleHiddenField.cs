@@ -53,10 +53,10 @@ namespace Privobex.Web.Controls
         }
         bool IPostBackDataHandler.LoadPostData(string postDataKey, NameValueCollection postCollection)
         {
-            // Reads the form by ID rather than by postDataKey. When no field of that name was
-            // posted, the collection returns null and Value becomes null. Returning false keeps
-            // the framework from calling RaisePostDataChangedEvent.
-            this.Value = postCollection[this.ID];
+            // Reads the form by postDataKey, the UniqueID that WriteInnerHtml writes as the name.
+            // When no field of that name was posted, the collection returns null and Value becomes
+            // null. Returning false keeps the framework from calling RaisePostDataChangedEvent.
+            this.Value = postCollection[postDataKey];
 
             return false;
         }

@@ -172,6 +172,7 @@ namespace Privobex.Web.Controls
             }
 
             this.Attributes["autocorrect"] = "off";
+            this.Attributes["id"] = this.ClientID;
             this.Attributes["name"] = this.UniqueID;
 
             // A disabled input gets neither autocomplete scripting nor validation registration.

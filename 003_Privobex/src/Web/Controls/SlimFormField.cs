@@ -95,6 +95,8 @@ namespace Privobex.Web.Controls
             {
                 helpText.WriteHtml(writer);
             }
+
+            writer.WriteEndTag("div");
         }
     }
 }

@@ -36,7 +36,7 @@ namespace Privobex.Web.Controls
 
         protected override void Render(HtmlTextWriter writer)
         {
-            this.WriteHtml(new SlimHtmlTextWriter(writer));
+            this.WriteInput(new SlimHtmlTextWriter(writer));
         }
         protected override void WriteHtml(SlimHtmlTextWriter writer)
         {

@@ -83,7 +83,7 @@ namespace Privobex.Web.Controls
         }
         protected override void Render(HtmlTextWriter writer)
         {
-            this.WriteHtml(new SlimHtmlTextWriter(writer));
+            this.WriteInput(new SlimHtmlTextWriter(writer));
             this.PostRender(new SlimHtmlTextWriter(writer));
         }
         protected virtual void PostRender(SlimHtmlTextWriter writer)
@@ -121,7 +121,22 @@ namespace Privobex.Web.Controls
 
         void ISimpleControl.WriteHtml(SlimHtmlTextWriter writer)
         {
+            this.WriteInput(writer);
+        }
+        /// <summary>
+        /// Writes the input whose other attributes WriteHtml gives: its type, the name it posts
+        /// under and its value, which a password box leaves out.
+        /// </summary>
+        protected void WriteInput(SlimHtmlTextWriter writer)
+        {
+            bool password = this.TextMode == TextBoxMode.Password;
+            writer.WriteBeginTag("input");
+            writer.WriteAttribute("type", password ? "password" : "text");
+            writer.WriteAttribute("name", this.UniqueID);
+            if (!password)
+                writer.WriteAttribute("value", this.Text);
             this.WriteHtml(writer);
+            writer.Write(HtmlTextWriter.SelfClosingTagEnd);
         }
         protected virtual void WriteHtml(SlimHtmlTextWriter writer)
         {

@@ -136,6 +136,7 @@ namespace Privobex.Data
             // each name lookup below.
             int length = DBTable<TRow>.PopulateDescriptors();
             List<int> resultList = new List<int>(20);
+            List<int> ordinals = new List<int>(20);
             DBTable<TRow>.TypeParser[] parserList = null;
 
             using (var result = this.ExecuteInternal(storedProcName, parameters))
@@ -143,6 +144,7 @@ namespace Privobex.Data
                 while (result.Reader.Read())
                 {
                     resultList.Clear();
+                    ordinals.Clear();
                     // Each reader column is looked up by exact, case-sensitive name, and columns
                     // whose lookup gives -1 are skipped.
                     for (int i = 0; i < result.Reader.FieldCount; ++i)
@@ -152,6 +154,7 @@ namespace Privobex.Data
                         if (index != -1)
                         {
                             resultList.Add(index);
+                            ordinals.Add(i);
                         }
                     }
                     TRow row = new TRow();
@@ -166,7 +169,7 @@ namespace Privobex.Data
                     {
                         // The j-th parser gets the reader, the value of the column it matched
                         // and the new row, which it fills in.
-                        parserList[j](result.Reader, result.Reader.GetValue(result.Reader.GetOrdinal(DBTable<TRow>.ColumnDescriptors[resultList[j]].ColumnName)), row);
+                        parserList[j](result.Reader, result.Reader.GetValue(ordinals[j]), row);
                         ++j;
                     }
                     // Yielding inside the using keeps the reader open between rows.
@@ -220,6 +223,7 @@ namespace Privobex.Data
         {
             int length = DBTable<TRow>.PopulateDescriptors();
             List<int> resultList = new List<int>();
+            List<int> ordinals = new List<int>();
             DBTable<TRow>.TypeParser[] parserList = null;
             var returnList = new List<TRow>();
 
@@ -228,6 +232,7 @@ namespace Privobex.Data
                 while (await result.Reader.ReadAsync().ConfigureAwait(false))
                 {
                     resultList.Clear();
+                    ordinals.Clear();
                     for (int i = 0; i < result.Reader.FieldCount; ++i)
                     {
                         string columnName = result.Reader.GetName(i);
@@ -235,6 +240,7 @@ namespace Privobex.Data
                         if (index != -1)
                         {
                             resultList.Add(index);
+                            ordinals.Add(i);
                         }
                     }
                     TRow row = new TRow();
@@ -245,7 +251,7 @@ namespace Privobex.Data
                     int j = 0;
                     foreach (var cd in parserList)
                     {
-                        parserList[j](result.Reader, result.Reader.GetValue(result.Reader.GetOrdinal(DBTable<TRow>.ColumnDescriptors[resultList[j]].ColumnName)), row);
+                        parserList[j](result.Reader, result.Reader.GetValue(ordinals[j]), row);
                         ++j;
                     }
                     returnList.Add(row);

@@ -247,14 +247,15 @@ namespace Privobex.Tests
         {
             var config = new PrivobexSdkConfig { BaseUrl = "http://localhost/", ProductName = "Host", ProductVersion = new Version(1, 2) };
             config.ConfigValues["Key"] = "value";
-            config.Servers.Add(new SDK.ServerInfo(1, "web"));
-            config.Servers.Add(new SDK.ServerInfo(2, "db"));
+            config.Servers.Add(new SDK.ServerInfo(1, "web", true));
+            config.Servers.Add(new SDK.ServerInfo(2, "db", false));
             config.ServerRoleAssignments.Add(Tuple.Create(2, 7));
             config.MakeCurrent();
 
             Assert.Equal("http://localhost/", SDK.BaseUrl);
             Assert.Equal("value", SDK.GetConfigValue("Key"));
             Assert.Equal(new[] { "db" }, SDK.GetServersInRole(7).Select(s => s.Name).ToArray());
+            Assert.Equal(new[] { "web" }, SDK.GetServers(false).Select(s => s.Name).ToArray());
             Assert.Equal(5, SDK.GetProductSpecificSecuredTask(5));
         }
     }

@@ -69,7 +69,7 @@ namespace Privobex
         }
         public sealed class ServerInfo
         {
-            public ServerInfo(int id, string name) => (this.Id, this.Name) = (id, name);
+            public ServerInfo(int id, string name, bool active) => (this.Id, this.Name, this.Active) = (id, name, active);
             public int Id { get; }
             public string Name { get; }
             public bool Active { get; }

@@ -53,17 +53,20 @@ namespace Privobex.Tests
         private sealed class PostgresContext : DatabaseContext
         {
             internal static readonly string ConnectionString = Environment.GetEnvironmentVariable("PRIVOBEX_PG") ?? "Host=localhost;Username=privobex;Password=privobex;Database=privobex";
+            internal readonly List<DbConnection> Opened = new List<DbConnection>();
 
             protected internal override DbConnection CreateConnection()
             {
                 var conn = new NpgsqlConnection(ConnectionString);
                 conn.Open();
+                this.Opened.Add(conn);
                 return conn;
             }
             protected internal override async Task<DbConnection> CreateConnectionAsync()
             {
                 var conn = new NpgsqlConnection(ConnectionString);
                 await conn.OpenAsync();
+                this.Opened.Add(conn);
                 return conn;
             }
             protected internal override DbCommand CreateCommand(string storedProcName, GenericDbParameter[] parameters)
@@ -136,6 +139,7 @@ namespace Privobex.Tests
                 context.BeginTransaction();
                 Assert.Equal(new[] { "row1:1", "row2:2", "row3:3" }, context.Rows(3).Select(r => r.Name + ":" + r.Count));
                 context.CommitTransaction();
+                Assert.All(context.Opened, c => Assert.Equal(ConnectionState.Closed, c.State));
             }
         }
 

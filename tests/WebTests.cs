@@ -13,6 +13,7 @@ using Newtonsoft.Json;
 using Privobex.Extensibility.UserDirectories;
 using Privobex.Security;
 using Privobex.Web;
+using Privobex.Web.ClientResources;
 using Privobex.Web.Controls;
 using Privobex.Web.Controls.SimpleHtml;
 using Privobex.Web.Plans;
@@ -61,6 +62,10 @@ namespace Privobex.Tests
         }
 
         private sealed class NamingBox : Control, INamingContainer
+        {
+        }
+
+        private sealed class ConsumingDelegator : RenderClientScriptDelegator, ISimpleClientResourceConsumer
         {
         }
 
@@ -117,6 +122,11 @@ namespace Privobex.Tests
             ((ISimplePostControl)list).SetValue("b");
             Assert.True(list.Items[1].Selected);
             Assert.Contains("<option value=\"b\" selected=\"selected\">B</option>", Html(list));
+            var quoted = new SelectList { Items = { new SelectListItem { Value = "x\"y", Text = "X", OptionGroup = "g\"h", Attributes = { ["title"] = "1\"2" } } } };
+            Assert.Contains("<optgroup label=\"g&quot;h\"><option title=\"1&quot;2\" value=\"x&quot;y\">X</option>", Html(quoted));
+            var inDiv = new Div();
+            inDiv.Controls.Add(new SimpleInput { ID = "q", Value = "x\"y" });
+            Assert.Contains(" value=\"x&quot;y\"", Html(inDiv));
 
             var tags = new TagTextBox(new[] { "x", "y" }, new[] { "y", "bad,tag" });
             Assert.Contains("data-selected=\"[&quot;y&quot;]\" data-available=\"[&quot;x&quot;]\"", Html(tags));
@@ -131,6 +141,10 @@ namespace Privobex.Tests
             Assert.Equal("Required.", ((ISimpleValidator)box).Validate().Message);
             ((ISimplePostControl)box).SetValue("filled");
             Assert.True(((ISimpleValidator)box).Validate().IsValid);
+            input.ServerValidateIfNullOrEmpty = true;
+            input.ServerValidate = ((ISimpleValidatorEx)box).ServerValidate;
+            input.Value = "";
+            Assert.Equal("Required.", ((ISimpleValidator)input).Validate().Message);
         }
 
         [Fact]
@@ -207,6 +221,9 @@ namespace Privobex.Tests
                 var ready = new RenderJQueryDocReadyDelegator();
                 page.Controls.Add(list, city, scripts, ready);
                 ((ISimplePostControl)list).ProcessValidPost();
+                var consuming = new ConsumingDelegator();
+                new Div().Controls.Add(consuming, new SelectList());
+                Assert.Contains(BuiltInResources.AjaxProcessor, consuming.GetClientResources());
                 return Html(page) + Html(scripts) + Html(ready);
             }, TaskCreationOptions.LongRunning).Result;
 

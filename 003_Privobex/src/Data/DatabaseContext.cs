@@ -58,20 +58,25 @@ namespace Privobex.Data
         /// </summary>
         public void RollbackTransaction()
         {
+            var conn = this.transaction.Connection;
             this.transaction.Rollback();
-            this.EndTransaction();
+            this.EndTransaction(conn);
         }
         /// <summary>
         /// Commits the current database transaction.
         /// </summary>
         public void CommitTransaction()
         {
-            this.transaction.Commit();
-            this.EndTransaction();
-        }
-        private void EndTransaction()
-        {
             var conn = this.transaction.Connection;
+            this.transaction.Commit();
+            this.EndTransaction(conn);
+        }
+        /// <summary>
+        /// Takes the connection read before Commit or Rollback, after which the transaction no
+        /// longer gives it.
+        /// </summary>
+        private void EndTransaction(DbConnection conn)
+        {
             this.transaction.Dispose();
             conn?.Dispose();
             this.transaction = null;
@@ -184,8 +189,18 @@ namespace Privobex.Data
                 return new DbResult(command, this, command.ExecuteReader()) { Source = parameters };
             var conn = this.CreateConnection();
             command.Connection = conn;
-            // CloseConnection ties the connection's lifetime to the reader that DbResult wraps.
-            return new DbResult(command, this, command.ExecuteReader(CommandBehavior.CloseConnection)) { Source = parameters };
+            try
+            {
+                // CloseConnection ties the connection's lifetime to the reader that DbResult wraps.
+                return new DbResult(command, this, command.ExecuteReader(CommandBehavior.CloseConnection)) { Source = parameters };
+            }
+            catch
+            {
+                // No reader owns the connection when ExecuteReader throws, so it is released here.
+                command.Dispose();
+                conn.Dispose();
+                throw;
+            }
         }
 
         protected Task<IDbDataResult> ExecuteAsync(string storedProcName, GenericDbParameter[] parameters)
@@ -269,9 +284,18 @@ namespace Privobex.Data
             // lets each step resume without the caller's synchronization context.
             var conn = await this.CreateConnectionAsync().ConfigureAwait(false);
             command.Connection = conn;
-            var result = await DbResult.CreateAsync(command, this).ConfigureAwait(false);
-            result.Source = parameters;
-            return result;
+            try
+            {
+                var result = await DbResult.CreateAsync(command, this).ConfigureAwait(false);
+                result.Source = parameters;
+                return result;
+            }
+            catch
+            {
+                command.Dispose();
+                conn.Dispose();
+                throw;
+            }
         }
         /// <summary>
         /// Inside a transaction, runs the command on its connection, which the reader then leaves open.

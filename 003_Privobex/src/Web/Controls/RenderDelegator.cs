@@ -32,10 +32,10 @@ namespace Privobex.Web.Controls
             if (container != null)
             {
                 return from c in container.GetChildControls()
+                       where !(c is RenderDelegator)
                        let x = c as ISimpleClientResourceConsumer
                        where x != null
                        from r in x.GetClientResources()
-                       where !(c is RenderDelegator)
                        select r;
             }
             else

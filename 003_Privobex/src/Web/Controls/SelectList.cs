@@ -151,7 +151,7 @@ namespace Privobex.Web.Controls
                 if (!string.IsNullOrEmpty(i.Key))
                 {
                     writer.WriteBeginTag("optgroup");
-                    writer.WriteAttribute("label", i.Key);
+                    writer.WriteAttribute("label", i.Key, true);
                     writer.Write(HtmlTextWriter.TagRightChar);
                 }
 

@@ -69,9 +69,9 @@ namespace Privobex.Web.Controls
             writer.WriteBeginTag("option");
 
             foreach (string a in this.Attributes)
-                writer.WriteAttribute(a, this.Attributes[a]);
+                writer.WriteAttribute(a, this.Attributes[a], true);
 
-            writer.WriteAttribute("value", this.Value ?? string.Empty);
+            writer.WriteAttribute("value", this.Value ?? string.Empty, true);
 
             if (this.Selected || string.Equals(this.Value, selectedValue, StringComparison.OrdinalIgnoreCase))
                 writer.WriteAttribute("selected", "selected", false);

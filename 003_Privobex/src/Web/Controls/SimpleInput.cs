@@ -120,8 +120,8 @@ namespace Privobex.Web.Controls
         /// </summary>
         public bool ServerValidateIfNullOrEmpty
         {
-            // As Validate reads it, false lets ServerValidate run for every value, empty ones
-            // included, while true limits it to non-empty values.
+            // As Validate reads it, true lets ServerValidate run for every value, empty ones
+            // included, while false limits it to non-empty values.
             get { return (bool)(this.ViewState["ServerValidateIfNullOrEmpty"] ?? false); }
             set { this.ViewState["ServerValidateIfNullOrEmpty"] = value; }
         }
@@ -232,10 +232,10 @@ namespace Privobex.Web.Controls
         }
         ValidationResults ISimpleValidator.Validate()
         {
-            // Example: with ServerValidate set and the flag true, an empty Value skips the call
-            // and returns Successful, while "abc" is passed on. With the flag false, both values
+            // Example: with ServerValidate set and the flag false, an empty Value skips the call
+            // and returns Successful, while "abc" is passed on. With the flag true, both values
             // are passed on. Without ServerValidate the result is always Successful.
-            if (this.ServerValidate != null && (!this.ServerValidateIfNullOrEmpty || !string.IsNullOrEmpty(this.Value)))
+            if (this.ServerValidate != null && (this.ServerValidateIfNullOrEmpty || !string.IsNullOrEmpty(this.Value)))
                 return this.ServerValidate(this.Value);
 
             return ValidationResults.Successful;
@@ -269,7 +269,7 @@ namespace Privobex.Web.Controls
             // value, name, autocomplete and autocorrect come from Initialize, so they appear only
             // if Initialize has run before rendering.
             foreach (string key in this.Attributes)
-                writer.WriteAttribute(key, this.Attributes[key]);
+                writer.WriteAttribute(key, this.Attributes[key], true);
 
             writer.Write(HtmlTextWriter.TagRightChar);
         }

@@ -46,17 +46,19 @@ namespace Privobex.Web.Controls
         }
         /// <summary>
         /// When help text is present, a help-block div is appended as the last child before the
-        /// children are written.
+        /// children are written, and removed after them.
         /// </summary>
         protected override void RenderChildren(HtmlTextWriter writer)
         {
             var helpText = this.HelpText;
+            var helpBlock = new LiteralHtml { Text = "<div class=\"help-block\"></div>", WriteEncoded = false };
             if (!HtmlHelper.IsNullOrWhiteSpace(helpText))
             {
-                this.Controls.Add(new LiteralHtml { Text = "<div class=\"help-block\"></div>", WriteEncoded = false });
+                this.Controls.Add(helpBlock);
             }
 
             base.RenderChildren(writer);
+            this.Controls.Remove(helpBlock);
         }
         protected override void WriteInnerHtml(SlimHtmlTextWriter writer)
         {

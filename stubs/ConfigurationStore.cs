@@ -16,13 +16,13 @@ namespace Privobex.Extensibility.Configurations
         public Task StoreConfigurationAsync(PersistedConfiguration configuration)
         {
             this.Configurations[Tuple.Create(configuration.ConfigurationTypeName, configuration.ConfigurationKey)] = configuration;
-            return Task.FromResult<object>(null);
+            return PrivobexLib.NullTask;
         }
 
         public Task SetConfigurationStatusAsync(string typeName, string key, ConfigurationStatus status)
         {
             this.Statuses[Tuple.Create(typeName, key)] = status;
-            return Task.FromResult<object>(null);
+            return PrivobexLib.NullTask;
         }
     }
 }

@@ -25,7 +25,7 @@ namespace Privobex.Tests
             int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             Environment.SetEnvironmentVariable("PRIVOBEX_AGENT_TEST", "set");
-            var host = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../001_PrivobexAgents/host/bin/Debug/net48/Privobex.Agents.Host.exe"));
+            var host = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../Privobex.Agents/Host/bin/Debug/net48/Privobex.Agents.Host.exe"));
             Directory.CreateDirectory(Path.Combine(AgentRoot, "Extensions"));
             File.Copy(typeof(EchoJob).Assembly.Location, Path.Combine(AgentRoot, "Extensions", "Privobex.Tests.Jobs.dll"));
             Process.Start(new ProcessStartInfo("mono", $"\"{host}\" {port} {Process.GetCurrentProcess().Id} \"{AgentRoot}\"") { UseShellExecute = false });

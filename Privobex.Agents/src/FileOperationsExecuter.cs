@@ -67,10 +67,10 @@ namespace Privobex.Agents
             => agent.OpenFileAsync(path, fileMode, fileAccess).GetAwaiter().GetResult();
         public static void SetAttributes(this IFileOperationsExecuter agent, string path, FileAttributes fileAttributes)
             => agent.As<RemoteMethodExecuter>().CallMethod((Action<string, FileAttributes>)LocalFileOperations.SetAttributes, path, fileAttributes);
-        public static void SetLastWriteTime(this IFileOperationsExecuter agent, string path, System.DateTime lastModified)
-            => agent.As<RemoteMethodExecuter>().CallMethod((Action<string, System.DateTime>)LocalFileOperations.SetLastWriteTime, path, lastModified);
-        public static System.IO.FileAttributes GetAttributes(this IFileOperationsExecuter agent, string path)
-            => agent.As<RemoteMethodExecuter>().CallMethod<System.IO.FileAttributes>((Func<string, System.IO.FileAttributes>)LocalFileOperations.GetAttributes, path);
+        public static void SetLastWriteTime(this IFileOperationsExecuter agent, string path, DateTime lastModified)
+            => agent.As<RemoteMethodExecuter>().CallMethod((Action<string, DateTime>)LocalFileOperations.SetLastWriteTime, path, lastModified);
+        public static FileAttributes GetAttributes(this IFileOperationsExecuter agent, string path)
+            => agent.As<RemoteMethodExecuter>().CallMethod<FileAttributes>((Func<string, FileAttributes>)LocalFileOperations.GetAttributes, path);
         /// <summary>
         /// Source and destination names are passed as parallel arrays alongside their directories,
         /// together with the overwrite and create-directory flags.

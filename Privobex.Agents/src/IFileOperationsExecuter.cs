@@ -43,7 +43,7 @@ namespace Privobex.Agents
 
     Task DeleteDirectoriesAsync(string[] directoryNames);
 
-    Task<Stream> OpenFileAsync(string path, System.IO.FileMode fileMode, System.IO.FileAccess fileAccess);
+    Task<Stream> OpenFileAsync(string path, FileMode fileMode, FileAccess fileAccess);
 
     Task SetAttributesAsync(string path, FileAttributes fileAttributes);
 

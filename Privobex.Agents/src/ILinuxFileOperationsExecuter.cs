@@ -11,8 +11,8 @@ namespace Privobex.Agents
   {
     Task<Stream> OpenFileAsync(
       string path,
-      System.IO.FileMode fileMode,
-      System.IO.FileAccess fileAccess,
+      FileMode fileMode,
+      FileAccess fileAccess,
       int posixFileMode);
 
     Task CreateDirectoryAsync(string path, int posixFileMode);

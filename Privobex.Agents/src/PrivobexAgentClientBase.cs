@@ -7,6 +7,8 @@
 using System;
 using System.IO;
 using System.Net.Http;
+using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using Privobex.Agents.Commands;
 using Privobex.Diagnostics;
@@ -16,7 +18,7 @@ namespace Privobex.Agents
     public abstract class PrivobexAgentClientBase : IDisposable
     {
         internal const string SessionHeader = "X-Privobex-Session";
-        private readonly HttpClient http = new HttpClient { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
+        private readonly HttpClient http = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
         private readonly Uri address;
 
         protected PrivobexAgentClientBase(Uri address)
@@ -122,6 +124,6 @@ namespace Privobex.Agents
 
     internal static class Util
     {
-        public static string GetVersionString(System.Reflection.Assembly assembly) => assembly.GetName().Version.ToString();
+        public static string GetVersionString(Assembly assembly) => assembly.GetName().Version.ToString();
     }
 }

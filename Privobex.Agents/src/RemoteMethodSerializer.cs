@@ -33,19 +33,16 @@ namespace Privobex.Agents
             if (arguments != null)
                 newArguments.AddRange(arguments);
 
-            var context = new RemoteMethodSerializationContext();
-            var serializer = SerializationHelper.CreateSerializer(context);
+            var serializer = SerializationHelper.CreateSerializer(new RemoteMethodSerializationContext());
             serializer.Serialize(stream, newArguments);
 
             // The cast accepts only MethodInfo, so a ConstructorInfo throws InvalidCastException
             // here, after the argument list has already been written.
-            var newMethod = new MethodReference((MethodInfo)method);
-            serializer.Serialize(stream, newMethod);
+            serializer.Serialize(stream, new MethodReference((MethodInfo)method));
         }
         public static DeserializedMethod Deserialize(Stream stream)
         {
-            var context = new RemoteMethodSerializationContext();
-            var serializer = SerializationHelper.CreateSerializer(context);
+            var serializer = SerializationHelper.CreateSerializer(new RemoteMethodSerializationContext());
             var args = (List<object>)serializer.Deserialize(stream);
             var methodRef = (MethodReference)serializer.Deserialize(stream);
 
@@ -59,14 +56,12 @@ namespace Privobex.Agents
         }
         public static void SerializeResponse(Stream stream, object response)
         {
-            var context = new RemoteMethodSerializationContext();
-            var serializer = SerializationHelper.CreateSerializer(context);
+            var serializer = SerializationHelper.CreateSerializer(new RemoteMethodSerializationContext());
             serializer.Serialize(stream, response);
         }
         public static object DeserializeResponse(Stream stream)
         {
-            var context = new RemoteMethodSerializationContext();
-            var serializer = SerializationHelper.CreateSerializer(context);
+            var serializer = SerializationHelper.CreateSerializer(new RemoteMethodSerializationContext());
             return serializer.Deserialize(stream);
         }
 

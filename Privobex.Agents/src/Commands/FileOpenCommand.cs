@@ -25,8 +25,7 @@ namespace Privobex.Agents.Commands
 
       public override Task<Tuple<Guid, long, byte[]>> GetResponseAsync()
       {
-        Tuple<Guid, long, byte[]> tuple;
-        LocalFileChannels.Open(this.FileName, this.FileMode, this.FileAccess, this.FileShare, out tuple);
+        LocalFileChannels.Open(this.FileName, this.FileMode, this.FileAccess, this.FileShare, out var tuple);
         return Task.FromResult(tuple);
       }
 
@@ -43,10 +42,10 @@ namespace Privobex.Agents.Commands
       public override Tuple<Guid, long, byte[]> DeserializeResponse(Stream stream)
       {
         BinaryReader binaryReader = new BinaryReader(stream, Encoding.UTF8);
-        Guid index = Guid.Parse(binaryReader.ReadString());
+        Guid fileId = Guid.Parse(binaryReader.ReadString());
         // Arguments are evaluated left to right, so the Int64 is read before the trailing file
         // data.
-        return new Tuple<Guid, long, byte[]>(index, binaryReader.ReadInt64(), FileReadCommand.DeserializeFileData(stream));
+        return new Tuple<Guid, long, byte[]>(fileId, binaryReader.ReadInt64(), FileReadCommand.DeserializeFileData(stream));
       }
 
       protected override void Serialize(Stream stream)

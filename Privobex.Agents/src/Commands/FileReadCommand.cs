@@ -24,9 +24,8 @@ namespace Privobex.Agents.Commands
 
       public override Task<byte[]> GetResponseAsync()
       {
-        byte[] numArray;
-        LocalFileChannels.Read(this.FileId, this.Offset, this.Length, out numArray);
-        return Task.FromResult(numArray);
+        LocalFileChannels.Read(this.FileId, this.Offset, this.Length, out var data);
+        return Task.FromResult(data);
       }
 
       protected override void Serialize(Stream stream)
@@ -92,9 +91,9 @@ namespace Privobex.Agents.Commands
       {
         if (stream.ReadByte() == 0)
           return null;
-        byte[] numArray = new byte[stream.Length - stream.Position];
-        stream.Read(numArray, 0, numArray.Length);
-        return numArray;
+        byte[] data = new byte[stream.Length - stream.Position];
+        stream.Read(data, 0, data.Length);
+        return data;
       }
     }
 }

@@ -47,9 +47,9 @@ namespace Privobex.Agents.Commands
         // remaining message.
         if (count < 0 || count > stream.Length - stream.Position)
           throw new InvalidDataException("The data length does not match the message size.");
-        byte[] numArray = new byte[count];
-        stream.Read(numArray, 0, count);
-        this.Data = new ArraySegment<byte>(numArray);
+        byte[] data = new byte[count];
+        stream.Read(data, 0, count);
+        this.Data = new ArraySegment<byte>(data);
       }
     }
 }

@@ -26,7 +26,7 @@ namespace Privobex.Agents.Commands
       /// </summary>
       public override Task<HostedAgentStatus> GetResponseAsync() => Task.FromResult(new HostedAgentStatus()
       {
-        ActiveSessions = (IReadOnlyCollection<Guid>) HostedAgentProcess.Instance.GetSessions(),
+        ActiveSessions = HostedAgentProcess.Instance.GetSessions(),
         Version = Util.GetVersionString(typeof (HostedAgentProcess).Assembly),
         ProcesserArchitecture = Environment.Is64BitOperatingSystem ? "X64" : "X86",
         DecimalSeparator = CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator,
@@ -68,11 +68,11 @@ namespace Privobex.Agents.Commands
         BinaryReader binaryReader = new BinaryReader(stream, Encoding.UTF8);
         // The count comes first so that the array can be sized before the ids are read. For
         // example, 2 sessions are sent as the count 2 followed by two Guid strings.
-        Guid[] guidArray = new Guid[binaryReader.ReadInt32()];
-        for (int index = 0; index < guidArray.Length; ++index)
-          guidArray[index] = Guid.Parse(binaryReader.ReadString());
+        Guid[] sessions = new Guid[binaryReader.ReadInt32()];
+        for (int index = 0; index < sessions.Length; ++index)
+          sessions[index] = Guid.Parse(binaryReader.ReadString());
         HostedAgentStatus hostedAgentStatus = new HostedAgentStatus();
-        hostedAgentStatus.ActiveSessions = guidArray;
+        hostedAgentStatus.ActiveSessions = sessions;
         hostedAgentStatus.Version = binaryReader.ReadString();
         hostedAgentStatus.ProcesserArchitecture = binaryReader.ReadString();
         hostedAgentStatus.DecimalSeparator = binaryReader.ReadString();

@@ -56,14 +56,14 @@ namespace Privobex.Agents.Commands
 
       protected override void Serialize(Stream stream)
       {
-        AgentObjectReferenceCollection referenceCollection = new AgentObjectReferenceCollection((SerializationContext) null);
+        AgentObjectReferenceCollection referenceCollection = new AgentObjectReferenceCollection(null);
         referenceCollection.Add(this.Job);
         referenceCollection.SerializeToStream(stream);
       }
 
       protected override void Deserialize(Stream stream)
       {
-        AgentObjectReferenceCollection referenceCollection = new AgentObjectReferenceCollection((SerializationContext) null);
+        AgentObjectReferenceCollection referenceCollection = new AgentObjectReferenceCollection(null);
         referenceCollection.LoadFromStream(stream);
         referenceCollection.ResolveObjectReferences();
         this.Job = (RemoteJob) referenceCollection.Objects[0];
@@ -71,14 +71,14 @@ namespace Privobex.Agents.Commands
 
       public override void SerializeResponse(Stream stream, object result)
       {
-        AgentObjectReferenceCollection referenceCollection = new AgentObjectReferenceCollection((SerializationContext) null);
+        AgentObjectReferenceCollection referenceCollection = new AgentObjectReferenceCollection(null);
         referenceCollection.Add(result);
         referenceCollection.SerializeToStream(stream);
       }
 
       public override object DeserializeResponse(Stream stream)
       {
-        AgentObjectReferenceCollection referenceCollection = new AgentObjectReferenceCollection((SerializationContext) null);
+        AgentObjectReferenceCollection referenceCollection = new AgentObjectReferenceCollection(null);
         referenceCollection.LoadFromStream(stream);
         referenceCollection.ResolveObjectReferences();
         return referenceCollection.Objects[0];

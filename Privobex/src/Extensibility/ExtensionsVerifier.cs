@@ -21,33 +21,33 @@ namespace Privobex.Extensibility
     {
         public static ExtensionLoadResult[] GetAssemblyLoadResults(PrivobexExtensionsManager extensionsManager)
         {
-            var manager = extensionsManager.Configuration;
-            Version minimumAllowedVersion = manager.MinimumExtensionVersion;
+            var configuration = extensionsManager.Configuration;
+            Version minimumAllowedVersion = configuration.MinimumExtensionVersion;
             string shadowRoot = HostingEnvironment.ShadowCopyDirectories[0];
 
-            var coreAssemblyName = manager.Core.GetName(copiedName: false);
+            var coreAssemblyName = configuration.Core.GetName(copiedName: false);
             // Keeps redirected names whose version is strictly below the core assembly's version.
             // The query is deferred, so it is parsed again each time it is enumerated, including
             // once per zip entry tested below.
-            var sdkAssemblyNames = from ra in manager.RedirectedAssemblyNames
+            var sdkAssemblyNames = from ra in configuration.RedirectedAssemblyNames
                                    let name = ParseToAssemblyName(ra)
                                    where name.Version != coreAssemblyName.Version
                                    where name.Version <= coreAssemblyName.Version
                                    select name;
 
             var loadResults = new ConcurrentBag<ExtensionLoadResult>();
-            string fileExtension = manager.FileExtension;
+            string fileExtension = configuration.FileExtension;
 
             // Only files directly in the folder are scanned, and the suffix test ignores case, so
             // with an extension of ".pkg" a file named Tools.PKG still matches.
-            var fileNames = from p in Directory.GetFiles(manager.ExtensionsPath)
+            var fileNames = from p in Directory.GetFiles(configuration.ExtensionsPath)
                             let name = Path.GetFileName(p)
                             where name.EndsWith(fileExtension, StringComparison.OrdinalIgnoreCase)
                             select name;
 
             foreach (string fileName in fileNames)
             {
-                var info = new FileInfo(Path.Combine(manager.ExtensionsPath, fileName));
+                var info = new FileInfo(Path.Combine(configuration.ExtensionsPath, fileName));
                 try
                 {
                     var extensionFileNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
@@ -62,7 +62,7 @@ namespace Privobex.Extensibility
                             .Where(e => e.Name.EndsWith(".eicore.dll", StringComparison.OrdinalIgnoreCase))
                             .Where(e => !coreAssemblyName.Name.Equals(e.Name.Split('.')[0], StringComparison.OrdinalIgnoreCase))
                             .Where(e => !sdkAssemblyNames.Any(n => n.Name.Equals(e.Name.Substring(0, e.Name.Length - 4), StringComparison.OrdinalIgnoreCase)))
-                            .Where(e => !manager.RedirectedAssemblyNames.Any(n => n.Equals(e.Name.Substring(0, e.Name.Length - 4), StringComparison.OrdinalIgnoreCase)))
+                            .Where(e => !configuration.RedirectedAssemblyNames.Any(n => n.Equals(e.Name.Substring(0, e.Name.Length - 4), StringComparison.OrdinalIgnoreCase)))
                             .FirstOrDefault();
 
                         if (extensionCore == null)
@@ -76,9 +76,9 @@ namespace Privobex.Extensibility
                             // If a file in the temp folder already has an entry's name, ZipFile
                             // throws IOException; the catch below logs it and this package gets no
                             // result.
-                            zip.ExtractToDirectory(manager.ExtensionsTempPath);
+                            zip.ExtractToDirectory(configuration.ExtensionsTempPath);
 
-                            var assemblyFilePath = Path.GetFullPath(Path.Combine(manager.ExtensionsTempPath, extensionCore.Name));
+                            var assemblyFilePath = Path.GetFullPath(Path.Combine(configuration.ExtensionsTempPath, extensionCore.Name));
                             // Reflection-only loading reads metadata without running the
                             // assembly's code, which is enough for its references, name and
                             // version.

@@ -86,15 +86,14 @@ namespace Privobex.Extensibility
             var extensionAttr = assembly.GetCustomAttribute<ExtensionAttribute>();
             foreach (var t in assembly.GetExportedTypes())
             {
-                ExtensionComponent attr;
                 foreach (var type in manager.Configuration.ExtensibleTypes)
                 {
                     if (type.IsAssignableFrom(t))
                     {
-                        attr = ExtensionComponent.CreateFromType(t, manager.Configuration.ExtensibleTypes);
-                        if (manager.Configuration.ComponentFilter == null || manager.Configuration.ComponentFilter(attr))
+                        var component = ExtensionComponent.CreateFromType(t, manager.Configuration.ExtensibleTypes);
+                        if (manager.Configuration.ComponentFilter == null || manager.Configuration.ComponentFilter(component))
                         {
-                            manager.AddComponent(attr, type);
+                            manager.AddComponent(component, type);
                         }
                     }
                 }

@@ -100,7 +100,7 @@ namespace Privobex.Serialization
         {
             using (var stream = new MemoryStream())
             {
-                Serialization.SlimBinaryFormatter.Serialize(graph, stream);
+                SlimBinaryFormatter.Serialize(graph, stream);
                 return Convert.ToBase64String(stream.ToArray());
             }
         }
@@ -113,7 +113,7 @@ namespace Privobex.Serialization
             var bytes = Convert.FromBase64String(s);
             using (var stream = new MemoryStream(bytes))
             {
-                return Serialization.SlimBinaryFormatter.Deserialize(stream);
+                return SlimBinaryFormatter.Deserialize(stream);
             }
         }
         /// <summary>
@@ -127,8 +127,8 @@ namespace Privobex.Serialization
                 return null;
 
             using (var memory = new MemoryStream())
-            using (var gzip = new DeflateStream(new UncloseableStream(memory), CompressionMode.Compress))
-            using (var writer = new BinaryWriter(gzip))
+            using (var deflate = new DeflateStream(new UncloseableStream(memory), CompressionMode.Compress))
+            using (var writer = new BinaryWriter(deflate))
             {
                 writer.Write(strings.Length);
                 for (int i = 0; i < strings.Length; i++)
@@ -150,8 +150,8 @@ namespace Privobex.Serialization
                 return strings;
 
             using (var memory = new MemoryStream(Convert.FromBase64String(serialized)))
-            using (var gzip = new DeflateStream(new UncloseableStream(memory), CompressionMode.Decompress))
-            using (var reader = new BinaryReader(gzip))
+            using (var deflate = new DeflateStream(new UncloseableStream(memory), CompressionMode.Decompress))
+            using (var reader = new BinaryReader(deflate))
             {
                 int len = reader.ReadInt32();
                 strings = new String[len];

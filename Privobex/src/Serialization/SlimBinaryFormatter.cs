@@ -81,19 +81,19 @@ namespace Privobex.Serialization
                     flags |= SerializationFlags.BinaryFormatter | SerializationFlags.ImplicitType;
                 }
 
-                var a = (PersistentAttribute)Attribute.GetCustomAttribute(prop, typeof(PersistentAttribute), true);
-                if (a != null && a.Encrypted)
+                var attribute = (PersistentAttribute)Attribute.GetCustomAttribute(prop, typeof(PersistentAttribute), true);
+                if (attribute != null && attribute.Encrypted)
                 {
-                    using (var p = Aes.Create())
+                    using (var aes = Aes.Create())
                     {
-                        p.Key = EncryptionKey;
-                        p.Padding = PaddingMode.PKCS7;
-                        using (var c = p.CreateEncryptor())
+                        aes.Key = EncryptionKey;
+                        aes.Padding = PaddingMode.PKCS7;
+                        using (var encryptor = aes.CreateEncryptor())
                         {
-                            var d = c.TransformFinalBlock(data, 0, data.Length);
-                            data = new Byte[p.IV.Length + d.Length];
-                            Array.Copy(p.IV, data, p.IV.Length);
-                            Array.Copy(d, 0, data, p.IV.Length, d.Length);
+                            var encrypted = encryptor.TransformFinalBlock(data, 0, data.Length);
+                            data = new Byte[aes.IV.Length + encrypted.Length];
+                            Array.Copy(aes.IV, data, aes.IV.Length);
+                            Array.Copy(encrypted, 0, data, aes.IV.Length, encrypted.Length);
                         }
                     }
                 }
@@ -152,17 +152,17 @@ namespace Privobex.Serialization
                     if (prop == null || !prop.CanWrite)
                         continue;
 
-                    var a = (PersistentAttribute)Attribute.GetCustomAttribute(prop, typeof(PersistentAttribute), true);
-                    if (a != null && a.Encrypted)
+                    var attribute = (PersistentAttribute)Attribute.GetCustomAttribute(prop, typeof(PersistentAttribute), true);
+                    if (attribute != null && attribute.Encrypted)
                     {
-                        using (var p = Aes.Create())
+                        using (var aes = Aes.Create())
                         {
-                            p.Key = EncryptionKey;
-                            p.Padding = PaddingMode.PKCS7;
-                            var ivLength = p.BlockSize / 8;
-                            p.IV = data.Take(ivLength).ToArray();
-                            using (var c = p.CreateDecryptor())
-                                data = c.TransformFinalBlock(data, ivLength, data.Length - ivLength);
+                            aes.Key = EncryptionKey;
+                            aes.Padding = PaddingMode.PKCS7;
+                            var ivLength = aes.BlockSize / 8;
+                            aes.IV = data.Take(ivLength).ToArray();
+                            using (var decryptor = aes.CreateDecryptor())
+                                data = decryptor.TransformFinalBlock(data, ivLength, data.Length - ivLength);
                         }
                     }
 

@@ -46,7 +46,7 @@ namespace Privobex.Web.Controls
             // and the booleans are lowercased into JavaScript literals. Example: Href "/a.aspx",
             // width 400, no height, ScrollBars true and Resizable false give
             // popupWindow('/a.aspx','/a.aspx',400,0,true,false);return false;
-            var onClick = string.Format("Privobex.Misc.popupWindow('{0}','{1}',{2},{3},{4},{5});return false;",
+            this.Click = string.Format("Privobex.Misc.popupWindow('{0}','{1}',{2},{3},{4},{5});return false;",
                 this.Href,
                 this.Href,
                 this.WindowWidth.HasValue ? this.WindowWidth.ToString() : "0",
@@ -54,8 +54,6 @@ namespace Privobex.Web.Controls
                 this.ScrollBars.ToString().ToLowerInvariant(),
                 this.Resizable.ToString().ToLowerInvariant()
                 );
-
-            this.Click = onClick;
 
             // After Initialize, Href reads "#". Running Initialize a second time would therefore
             // build the script from "#".

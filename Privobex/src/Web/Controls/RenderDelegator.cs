@@ -33,18 +33,18 @@ namespace Privobex.Web.Controls
             {
                 return from c in container.GetChildControls()
                        where !(c is RenderDelegator)
-                       let x = c as ISimpleClientResourceConsumer
-                       where x != null
-                       from r in x.GetClientResources()
+                       let consumer = c as ISimpleClientResourceConsumer
+                       where consumer != null
+                       from r in consumer.GetClientResources()
                        select r;
             }
             else
             {
                 return from control in this.Parent.Controls.ExpandSimpleControls()
                        where !(control is RenderDelegator)
-                       let c = control as ISimpleClientResourceConsumer
-                       where c != null
-                       from r in c.GetClientResources()
+                       let consumer = control as ISimpleClientResourceConsumer
+                       where consumer != null
+                       from r in consumer.GetClientResources()
                        select r;
             }
         }

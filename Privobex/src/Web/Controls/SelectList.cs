@@ -99,9 +99,9 @@ namespace Privobex.Web.Controls
         {
             // The delegate is copied before the null check, so removing a handler between the
             // check and the call cannot leave a null invocation.
-            var selectedValue = this.SelectedValueChanged;
-            if (selectedValue != null)
-                selectedValue(this, new EventArgs());
+            var handler = this.SelectedValueChanged;
+            if (handler != null)
+                handler(this, new EventArgs());
         }
         void ISimplePostControl.SetValue(string value) => this.SelectedValue = value;
         void ISimplePostControl.ProcessValidPost()
@@ -146,19 +146,19 @@ namespace Privobex.Web.Controls
             // GroupBy keeps groups in order of first appearance, and items with a null or empty
             // OptionGroup are written without an optgroup wrapper. Example: X(g1), Y(none), Z(g1)
             // render as optgroup g1 holding X then Z, followed by Y.
-            foreach (var i in this.Items.GroupBy(i => i.OptionGroup))
+            foreach (var group in this.Items.GroupBy(i => i.OptionGroup))
             {
-                if (!string.IsNullOrEmpty(i.Key))
+                if (!string.IsNullOrEmpty(group.Key))
                 {
                     writer.WriteBeginTag("optgroup");
-                    writer.WriteAttribute("label", i.Key, true);
+                    writer.WriteAttribute("label", group.Key, true);
                     writer.Write(HtmlTextWriter.TagRightChar);
                 }
 
-                foreach (var child in i)
+                foreach (var child in group)
                     child.Render(writer, this.SelectedValue);
 
-                if (!string.IsNullOrEmpty(i.Key))
+                if (!string.IsNullOrEmpty(group.Key))
                     writer.WriteEndTag("optgroup");
             }
         }

@@ -53,7 +53,7 @@ namespace Privobex.Web.Controls
             if (this.Selected || string.Equals(this.Value, selectedValue, StringComparison.OrdinalIgnoreCase))
                 writer.WriteAttribute("selected", "selected", false);
 
-            writer.Write('>');
+            writer.Write(HtmlTextWriter.TagRightChar);
 
             // Text is html-encoded, so markup placed in Text shows literally.
             HtmlHelper.WriteEncoded(writer.InnerWriter, this.Text);
@@ -76,7 +76,7 @@ namespace Privobex.Web.Controls
             if (this.Selected || string.Equals(this.Value, selectedValue, StringComparison.OrdinalIgnoreCase))
                 writer.WriteAttribute("selected", "selected", false);
 
-            writer.Write('>');
+            writer.Write(HtmlTextWriter.TagRightChar);
 
             writer.WriteEncodedText(this.Text);
 

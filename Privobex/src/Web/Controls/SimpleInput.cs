@@ -40,7 +40,7 @@ namespace Privobex.Web.Controls
         /// A method that will return the AutoCompleteValues matching the given sequence of 
         /// characters.
         /// </summary>
-        public Func<string, System.Threading.Tasks.Task<IEnumerable<string>>> GetAutoCompleteValues { get; set; }
+        public Func<string, Task<IEnumerable<string>>> GetAutoCompleteValues { get; set; }
         /// <summary>
         /// The current value, which can be read on the server, after post.
         /// </summary>

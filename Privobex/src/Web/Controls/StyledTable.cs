@@ -20,8 +20,7 @@ namespace Privobex.Web.Controls
         protected override void Initialize()
         {
             // A cellspacing that was already set, whatever its value, is kept.
-            var c = this.Attributes["cellspacing"];
-            if (c == null)
+            if (this.Attributes["cellspacing"] == null)
                 this.Attributes["cellspacing"] = "0";
         }
         protected override void WriteInnerHtml(SlimHtmlTextWriter writer)
@@ -44,9 +43,9 @@ namespace Privobex.Web.Controls
         {
             base.RenderChildren(writer);
 
-            var fwriter = writer as SlimHtmlTextWriter;
-            if (fwriter != null)
-                fwriter.AutoIndentOuter();
+            var slimWriter = writer as SlimHtmlTextWriter;
+            if (slimWriter != null)
+                slimWriter.AutoIndentOuter();
         }
     }
 }

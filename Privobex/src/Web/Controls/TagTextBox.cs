@@ -47,7 +47,7 @@ namespace Privobex.Web.Controls
                 width = "187px";
 
             using (writer.Tag(SlimHtmlTag.Textarea, a => 
-                ((ISimpleControl)this).RenderAttributes(a)
+                this.RenderAttributes(a)
                 .AddClass("html-element")
                 .Condition("hidden", true)
             ))

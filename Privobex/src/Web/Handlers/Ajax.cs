@@ -28,9 +28,7 @@ namespace Privobex.Web.Handlers
             if (name.EndsWith("Async"))
                 name = name.Substring(0, name.Length - 5);
 
-            var tPar = method.DeclaringType;
-
-            return Ajax.BaseUrl + name + "." + new Redirector(tPar).GetFriendlyTypeName() + "/" + HttpContext.Current.Request.ApplicationPath;
+            return Ajax.BaseUrl + name + "." + new Redirector(method.DeclaringType).GetFriendlyTypeName() + "/" + HttpContext.Current.Request.ApplicationPath;
         }
 
         internal static Boolean IsActuallyStaticMethod(MethodInfo method)

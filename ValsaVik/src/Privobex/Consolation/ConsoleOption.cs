@@ -18,7 +18,7 @@ namespace Privobex.Consolation
         public abstract void SetValue(string valueText);
         public abstract void SetFlag(bool enableDisable);
 
-        protected ConsoleOption(System.Reflection.ICustomAttributeProvider source)
+        protected ConsoleOption(ICustomAttributeProvider source)
         {
             string name = ((ConsoleOptionAttribute)Attribute.GetCustomAttribute((dynamic)source, typeof(ConsoleOptionAttribute)))?.Name;
             if (name == null)

@@ -175,11 +175,11 @@ namespace Privobex.Web
             var directoryId = AH.ParseInt(context.Request.QueryString["directoryId"]) ?? 0;
 
             var directory = directoryId == 0 ? UserContext.Current.CurrentUserDirectory : SDK.Current.CreateUserDirectory(directoryId);
-            var p = directory.TryGetPrincipal(name);
+            var principal = directory.TryGetPrincipal(name);
 
             // Anything that is not a group gets the user icon, including a null result from
             // TryGetPrincipal.
-            var url = p is IUserDirectoryGroup ? "/resources/images/icons/principal-g.svg" : "/resources/images/icons/principal-u.svg";
+            var url = principal is IUserDirectoryGroup ? "/resources/images/icons/principal-g.svg" : "/resources/images/icons/principal-u.svg";
 
             context.Response.Redirect(url);
         }

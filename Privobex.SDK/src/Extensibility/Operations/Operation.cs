@@ -72,8 +72,7 @@ namespace Privobex.Extensibility.Operations
             }
             catch
             {
-                var dn = operationType.GetCustomAttribute<DisplayNameAttribute>();
-                return dn?.DisplayName ?? operationType.FullName;
+                return operationType.GetCustomAttribute<DisplayNameAttribute>()?.DisplayName ?? operationType.FullName;
             }
         }
         public static ExtendedRichDescription GetOperationDescription(Type operationType, ActionStatement statement) => GetDescription(operationType, statement);

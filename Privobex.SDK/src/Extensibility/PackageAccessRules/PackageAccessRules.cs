@@ -3,6 +3,8 @@
  * constructor folds several policies into one. Rules write log messages through a delegate that
  * the code running them assigns.
  */
+using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
@@ -28,7 +30,7 @@ namespace Privobex.Extensibility.PackageAccessRules
         /// descriptions are joined by spaces; for example, (true, "a") and (false, "b") give false
         /// with "a b".
         /// </summary>
-        internal PackageAccessPolicy(System.Collections.Generic.IList<PackageAccessPolicy> policies)
+        internal PackageAccessPolicy(IList<PackageAccessPolicy> policies)
         {
             if (policies == null || policies.Count == 0)
             {
@@ -58,7 +60,7 @@ namespace Privobex.Extensibility.PackageAccessRules
     {
         public abstract Task<PackageAccessPolicy> GetPackageAccessPolicyAsync(IPackageIdentifier package);
 
-        internal System.Action<IMessage> WriteLogMessage
+        internal Action<IMessage> WriteLogMessage
         {
             get;
             set;

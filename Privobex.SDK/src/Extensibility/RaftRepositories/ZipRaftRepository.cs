@@ -328,14 +328,14 @@ namespace Privobex.Extensibility.RaftRepositories
                 if (parts.Length < 2 || entry.Name.Length == 0)
                     continue;
 
-                var rt = TryParseStandardTypeName(parts[0]);
+                var itemType = TryParseStandardTypeName(parts[0]);
                 // Entries under folders that TryParseStandardTypeName does not recognize are
                 // skipped.
-                if (rt == null)
+                if (itemType == null)
                     continue;
 
                 yield return new RaftItem(
-                    rt.Value,
+                    itemType.Value,
                     parts[1],
                     entry.LastWriteTime.UtcDateTime,
                     null,
